@@ -160,7 +160,7 @@ namespace Snakes
             else
             {
                 bool outside;                
-                List<Vector2> results = Polygon.movingPointCollision(SnakesGame.Get.Level.Colliders, player.Position, Opponent.Position, out outside);
+                Vector2 results = Polygon.movingPointCollision(SnakesGame.Get.Level.Colliders, player.Position, Opponent.Position, out outside);
                 return (!outside);
             }
         }
@@ -182,7 +182,7 @@ namespace Snakes
             }
             if (delta != Vector2.Zero)
                 controller.TargetVector = delta.normalizedCopy();
-            if (player.MoveDirection1 == Player.MoveDirection.None && delta.X > 0)
+            if (player.MoveDirection1 == Player.MoveDirection.Left && delta.X > 0)
                 controller.Move = 1;
             if (player.MoveDirection1 == Player.MoveDirection.Right && delta.X < 0)
                 controller.Move = -1;            

@@ -24,7 +24,7 @@ namespace Snakes
         /// returns angle between positive x semi-axis and given vector
         /// </summary>
         /// <param name="vector">nonzero vector</param>
-        public static float angleFrom(Vector2 vector)
+        public static float angleFrom(this Vector2 vector)
         {
             // A zero vector normalizes to NaN, so callers must pass a nonzero vector.
             vector.Normalize();
@@ -168,7 +168,7 @@ namespace Snakes
         /// <summary>
         /// helper function - returns position at which inner should be to be centered in outer
         /// </summary>
-        public static Vector2 positionCenterIn(Vector2 outer, Vector2 inner)
+        public static Vector2 positionCenterIn(this Vector2 outer, Vector2 inner)
         {
             return (outer - inner) / 2.0f;
         }

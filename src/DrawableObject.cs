@@ -33,7 +33,7 @@ namespace Snakes
         private Matrix transform = Matrix.Identity;
         private Matrix[] absoluteBoneTransforms;
 
-        protected Model i;
+        protected Model model;
         protected Matrix[] bonesRotations;
         protected Matrix[] bonesAnimations;
         public bool flippedNormalX;
@@ -90,21 +90,21 @@ namespace Snakes
 
         public virtual void setModel(Model model)
         {
-            i = model;
+            this.model = model;
             if (model == null)
             {
                 // Trace.Fail only reports the problem. Execution continues and fails on the next
-                // line's use of i.
+                // line's use of model.
                 Trace.Fail("Model argument in setModel is null, probably loadContent() not called.");
             }
 
             // create textures from base effect of model meshes
-            textures = new Texture[i.Meshes.Count];
+            textures = new Texture[model.Meshes.Count];
             // There is one texture slot per mesh, not per part. If several parts carry a texture,
             // the last one wins.
-            for (int m = 0; m < i.Meshes.Count; m++)
+            for (int m = 0; m < model.Meshes.Count; m++)
             {
-                ModelMesh mesh = i.Meshes[m];
+                ModelMesh mesh = model.Meshes[m];
                 foreach (ModelMeshPart part in mesh.MeshParts)
                 {
                     if (part.Effect is BasicEffect)
@@ -140,11 +140,11 @@ namespace Snakes
             }
 
             // collect textures stored in mesh part tags
-            for (int m = 0; m < i.Meshes.Count; m++)
+            for (int m = 0; m < model.Meshes.Count; m++)
             {
                 // This pass also covers a Model already converted by an earlier setModel. Its
                 // parts are no longer BasicEffect, so the first pass recorded no texture for them.
-                ModelMesh mesh = i.Meshes[m];
+                ModelMesh mesh = model.Meshes[m];
                 foreach (ModelMeshPart part in mesh.MeshParts)
                 {
                     if (part.Tag is Texture)
@@ -155,14 +155,14 @@ namespace Snakes
             }
 
             // create absolute bone transforms
-            AbsoluteBoneTransforms = new Matrix[i.Bones.Count];
+            AbsoluteBoneTransforms = new Matrix[model.Bones.Count];
             // These are bind-pose transforms, captured once. draw keeps using them even if bone
             // transforms change later.
             model.CopyAbsoluteBoneTransformsTo(AbsoluteBoneTransforms);
 
             // Sized by the model's bone count. The skin transforms copied into it in draw must not
             // outnumber the bones.
-            bonesAnimations = new Matrix[i.Bones.Count];
+            bonesAnimations = new Matrix[model.Bones.Count];
         }
 
         /// <summary>
@@ -172,7 +172,7 @@ namespace Snakes
         public void createAdditionalBonesTransforms()
         {
             // create transforms for additional bone data
-            bonesRotations = new Matrix[i.Bones.Count];
+            bonesRotations = new Matrix[model.Bones.Count];
             for (int j = 0; j < bonesRotations.Length; j++)
             {
                 bonesRotations[j] = Matrix.Identity;
@@ -253,9 +253,9 @@ namespace Snakes
             SnakesGame.Get.GraphicsDevice.SamplerStates[0].AddressV = TextureAddressMode.Wrap;
 
             // draw all meshes
-            for (int m = 0; m < i.Meshes.Count; m++)
+            for (int m = 0; m < model.Meshes.Count; m++)
             {
-                ModelMesh mesh = i.Meshes[m];
+                ModelMesh mesh = model.Meshes[m];
 
                 // skip collision topology
                 if (mesh.ParentBone.Parent.Name.StartsWith("COL") || 
@@ -351,7 +351,7 @@ namespace Snakes
                 // named "AnimationSet0". Both players start on its first 40 ms, not looped.
                 isAnimated = value;
                 animations = new Dictionary<string,Animation>();
-                skinningData = i.Tag as SkinningData;
+                skinningData = model.Tag as SkinningData;
                 if (skinningData == null)
                     throw new InvalidOperationException("This model does not contain a SkinningData tag.");
                 animationPlayer = new AnimationPlayer(skinningData);

@@ -99,7 +99,7 @@ namespace Snakes
                 {
                     // While any bullet is under one second old, the looping sound keeps playing;
                     // its volume is 1 − LifeTime.
-                    SoundManager.Get.playContinuousSound(Flamethrower.thisShootSoundInstance, 1f - LifeTime);
+                    SoundManager.Get.playContinuousSound(thisShootSoundInstance, 1f - LifeTime);
                 }
             }
 

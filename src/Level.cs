@@ -1,4 +1,4 @@
-using Snakes.Blood;
+using static Snakes.Blood;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;

@@ -51,7 +51,7 @@ namespace Snakes
             {
                 // Barrel spin advances 0.6 rad per shot while ammo remains.
                 minigunRotation += 0.6f;
-                bonesRotations[getModel().Bones["ROTATING"].Index] = Matrix.CreateRotationZ(minigunRotation);
+                bonesRotations[model.Bones["ROTATING"].Index] = Matrix.CreateRotationZ(minigunRotation);
             }
         }
 
@@ -70,7 +70,7 @@ namespace Snakes
                 damage = 0.04f;
 
                 RemoveOnHit = true;
-                setModel(Minigun.bulletModel);
+                setModel(bulletModel);
 
                 UpdateSteps = 1;
 

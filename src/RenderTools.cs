@@ -2,7 +2,6 @@ using System.Collections.Generic;
 
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using Snakes.util;
 using Microsoft.Xna.Framework.Input;
 
 namespace Snakes

@@ -92,7 +92,7 @@ namespace Snakes
             Vector2 result = outPosition;
             result = Vector2.Transform(result, Matrix.CreateRotationZ(Owner.WeaponAngle)) + PivotPosition;
 
-            if(Owner.MoveDirection1 == MoveDirection.LEFT)
+            if(Owner.MoveDirection1 == Player.MoveDirection.Left)
                 result.X = -result.X;
 
             return result;
@@ -303,7 +303,7 @@ namespace Snakes
         {
             List<VertexPositionColorTexture> quad = RenderTools.createQuad(
                 (getOutPosition() + Owner.Position + Owner.getShootDirection(false).normalizedCopy() * shootFlashSize * 0.5f).toVector3(),
-                shootFlashSize, Matrix.CreateRotationZ(Owner.getShootAngle()));
+                shootFlashSize, Matrix.CreateRotationZ(Owner.getShootAngle()), Vector2.Zero, Vector2.One, Color.White);
 
             // The random jitter is scaled to the flash size, so small flashes stay small.
             float deviation = 0.6f * shootFlashSize;

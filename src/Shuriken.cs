@@ -65,7 +65,7 @@ namespace Snakes
 
                 RemoveOnHit = false;
                 
-                setModel(Shuriken.bulletModel);
+                setModel(bulletModel);
 
                 actionOnLevelCollision = ActionOnLevelCollision.BOUNCE;
 

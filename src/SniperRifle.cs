@@ -83,7 +83,7 @@ namespace Snakes
                 strikeForce = 1f;
                 damage = 0.49f;
                 RemoveOnHit = true;
-                setModel(SniperRifle.bulletModel);
+                setModel(bulletModel);
                 MotionSwingComponent.BaseAlpha = 120;
                 MotionSwingComponent.SwingRemoveTime = 0.8f;
             }

@@ -22,7 +22,7 @@ namespace Snakes
                 damage = 0.15f;
                 RemoveOnHit = false;
 
-                setModel(ThrowingKnife.bulletModel);
+                setModel(bulletModel);
 
                 actionOnLevelCollision = ActionOnLevelCollision.STOP;
                 IncludePlayerMovement = true;

@@ -1,0 +1,7 @@
+// placeholder effect: declares the parameters the code looks up by name
+float4x4 xWorld;
+float4x4 xView;
+float4x4 xProjection;
+texture xTexture;
+technique PointSprites_2_0 { pass P0 { } }
+technique PointSpritesRot_2_0 { pass P0 { } }
