@@ -185,10 +185,12 @@ namespace Microsoft.Xna.Framework
         {
             Keyboard.readStandardInput();
             Stopwatch clock = Stopwatch.StartNew();
+            int first = frame;
+            exiting = false;
             while (!exiting)
             {
                 Tick();
-                TimeSpan wait = TimeSpan.FromTicks(FrameTime.Ticks * frame) - clock.Elapsed;
+                TimeSpan wait = TimeSpan.FromTicks(FrameTime.Ticks * (frame - first)) - clock.Elapsed;
                 if (wait > TimeSpan.Zero)
                 {
                     Thread.Sleep(wait);
@@ -203,6 +205,7 @@ namespace Microsoft.Xna.Framework
                 }
             }
             UnloadContent();
+            exiting = false;
         }
 
         /// <summary>Runs one frame: the first call initializes the game.</summary>
