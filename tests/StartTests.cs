@@ -42,7 +42,7 @@ namespace Snakes.Tests
 
             game.press("Down");
 
-            Assert.Contains("splitscreen duel.", game.Screen);
+            Assert.Contains("human vs\nhuman splitscreen\nduel.", game.Screen);
             Assert.DoesNotContain("Defeat waves of enemies", game.Screen);
         }
 
