@@ -293,6 +293,7 @@ namespace Snakes
             EnterGame();
             SoundManager.Get.UserSoundVolume = 0.5f;
             MusicManager.Get.UserMusicVolume = 0.5f;
+            OpenDeviceSelector = !IsXbox;
         }
 
         public static SnakesGame Get
