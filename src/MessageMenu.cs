@@ -97,7 +97,10 @@ namespace Snakes
                 // Returns to the previous menu and locks the main controller so the same press
                 // does not also act there.
                 SnakesGame.Get.CurrentMenu = cameFrom;
-                SnakesGame.Get.MainController.Locked = true;
+                if (SnakesGame.Get.MainController != null)
+                {
+                    SnakesGame.Get.MainController.Locked = true;
+                }
             }
         }
 

@@ -1115,7 +1115,7 @@ namespace Snakes
 
         /// <summary>
         /// Showing the marketplace throws when the profile cannot purchase; the player then sees a
-        /// message bound to a locked controller for that player index.
+        /// message bound to a locked controller for that player index (on PC, the menu keys).
         /// </summary>
         public void buy(PlayerIndex playerIndex)
         {
@@ -1126,7 +1126,7 @@ namespace Snakes
             catch (Exception)
             {
                 MessageMenu.Get.Message = "Current profile is not privileged to buy. \nPlease sign in with a privileged LIVE profile.";
-                MessageMenu.Get.Controller = new GamePadController(playerIndex);
+                MessageMenu.Get.Controller = IsXbox ? (Controller)new GamePadController(playerIndex) : new KeyboardController(1);
                 MessageMenu.Get.Controller.Locked = true;
                 setCurrentMenu(MessageMenu.Get);
             }
