@@ -196,9 +196,9 @@ namespace Snakes
             NavNode currentNode = null;
             do
             {
-                // Takes the front of the list and shifts the rest down. The list is unsorted, so
-                // the order is first-in-first-out with re-queuing when a shorter distance is
-                // found, not a priority queue.
+                // Sorts the list by distance from the start, takes the front (the nearest node)
+                // and shifts the rest down, so the target is reached by its shortest route.
+                Array.Sort(reachedNodes, 0, numReachedNodes, new NavNode.NavNodesComparer());
                 currentNode = reachedNodes[0];
 
                 for (int i = 1; i < numReachedNodes; i++)

@@ -197,11 +197,14 @@ namespace Snakes
             SnakesGame.Get.setActiveLevel(ActiveLevel);
             MusicManager.Get.playRandomFromCurrentSet();
             SoundManager.Get.GameVolume = 1f;
+            Level.Get.CreateItemsEnabled = true;
             setupForCurrentLevel();
             player = null;
             player2 = null;
             
             hasEnded = false;
+            gameFinishedTime = 0;
+            enemiesDeadTime = 0;
             SnakesGame game = SnakesGame.Get;
 
             currentWave = 0;
