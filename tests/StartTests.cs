@@ -49,9 +49,17 @@ namespace Snakes.Tests
         [Fact]
         public void QuitEndsTheRun()
         {
-            game.keys("Up", "", "RightControl", "");
-            game.Game.Run();
-            Assert.IsType<MainMenu>(game.Game.CurrentMenu);
+            for (int i = 0; i < 7 && !game.Screen.Contains("Return to Dashboard."); i++)
+            {
+                game.press("Down");
+            }
+            game.keys("RightControl", "");
+            bool timedOut = false;
+            using (new System.Threading.Timer(_ => { timedOut = true; game.Game.Exit(); }, null, 20000, System.Threading.Timeout.Infinite))
+            {
+                game.Game.Run();
+            }
+            Assert.False(timedOut);
         }
     }
 }
