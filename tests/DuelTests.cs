@@ -99,24 +99,56 @@ namespace Snakes.Tests
         }
 
         [Theory]
-        [InlineData(0, true)]
-        [InlineData(1, true)]
-        [InlineData(2, false)]
-        [InlineData(4, false)]
-        public void OnlyTheFirstTwoLevelsCanBeChosenInTheTrial(int level, bool opensSetup)
+        [InlineData(0, true, true)]
+        [InlineData(1, true, true)]
+        [InlineData(2, true, false)]
+        [InlineData(4, true, false)]
+        [InlineData(4, false, true)]
+        public void OnlyTheFirstTwoLevelsCanBeChosenInTheTrial(int level, bool trial, bool opensSetup)
         {
             toLevelChoice();
-            for (int i = 0; i < level; i++)
+            Guide.SimulateTrialMode = trial;
+            try
             {
-                game.press("Right");
+                for (int i = 0; i < level; i++)
+                {
+                    game.press("Right");
+                }
+                Assert.Equal(!opensSetup, game.Screen.Contains("Buy full game"));
+                game.press("RightControl");
+                Assert.Equal(opensSetup, game.Game.CurrentMenu is PlayersSetupMenu);
             }
-            Assert.Equal(!opensSetup, game.Screen.Contains("Buy full game"));
+            finally
+            {
+                Guide.SimulateTrialMode = true;
+            }
+        }
+
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void AWeaponLockedByTheTrialKeepsTheSetupWindowFromReady(bool trial)
+        {
+            toLevelChoice();
             game.press("RightControl");
-            Assert.Equal(opensSetup, game.Game.CurrentMenu is PlayersSetupMenu);
+            Guide.SimulateTrialMode = trial;
+            try
+            {
+                PlayerSetupWindow window = PlayersSetupMenu.Get.Windows[0];
+                new[] { Weapon.Laser, Weapon.Shotgun, Weapon.Dynamite }.CopyTo(window.PrimaryWeapons, 0);
+                game.run(10);
+                Assert.Equal(trial, game.Screen.Contains("Buy\nfull\ngame"));
+                game.press("RightControl");
+                Assert.Equal(!trial, window.IsReady);
+            }
+            finally
+            {
+                Guide.SimulateTrialMode = true;
+            }
         }
 
         [Fact]
-        public void HitsTakeLifeAndDeathsTakeLivesUntilTheOtherWins()
+        public void HitsTakeLifeAndADeathTakesALifeUntilRespawn()
         {
             startDuel(1);
             Player one = player(1);
@@ -134,12 +166,37 @@ namespace Snakes.Tests
             Assert.False(one.IsDead);
             Assert.Equal(1f, one.HealthBarValue);
             Assert.Contains("Lives left: 9", game.Screen);
+        }
 
-            killPlayerOne();
-            Assert.Equal(0, CustomMode.Get.LifesLeft[1]);
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void TheDuelEndsWhenLivesRunOut(bool bothAtOnce)
+        {
+            startDuel(0);
+            while (CustomMode.Get.LifesLeft[1] > 1 || (bothAtOnce && CustomMode.Get.LifesLeft[0] > 1))
+            {
+                game.runUntil(() => !player(0).IsDead && !player(1).IsDead, 120);
+                for (int id = bothAtOnce ? 0 : 1; id < 2; id++)
+                {
+                    if (CustomMode.Get.LifesLeft[id] > 1)
+                    {
+                        player(id).getHit(2, Vector2.Zero, player(id).Position);
+                    }
+                }
+            }
+            game.runUntil(() => !player(0).IsDead && !player(1).IsDead, 120);
+            for (int id = bothAtOnce ? 0 : 1; id < 2; id++)
+            {
+                player(id).getHit(2, Vector2.Zero, player(id).Position);
+            }
             game.run(120);
-            Assert.True(one.IsDead);
-            Assert.Contains("[UI/victory]", game.Screen);
+
+            Assert.True(player(1).IsDead);
+            Assert.Equal(bothAtOnce, player(0).IsDead);
+            Assert.Equal(!bothAtOnce, game.Screen.Contains("[UI/victory]"));
+            Assert.Equal(bothAtOnce ? 2 : 1, game.Screen.Split('\n').Count(l => l == "[UI/defeat]"));
+            Assert.Contains("Play again", game.Screen);
         }
 
         [Theory]
@@ -213,12 +270,12 @@ namespace Snakes.Tests
         [InlineData(Weapon.Sword)]
         public void EachWeaponHitsTheOtherPlayer(int id)
         {
+            startDuel(0);
             Guide.SimulateTrialMode = false;
             FailureListener failures = new FailureListener();
             System.Diagnostics.Trace.Listeners.Add(failures);
             try
             {
-                startDuel(0);
                 Player shooter = player(0), victim = player(1);
                 shooter.weapons.Clear();
                 shooter.addWeapon(Weapon.createWeaponById(id));

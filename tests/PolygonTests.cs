@@ -5,6 +5,7 @@ using Xunit;
 
 namespace Snakes.Tests
 {
+    [Collection("Game")]
     public class PolygonTests
     {
         static Polygon box(float minX, float minY, float maxX, float maxY)
