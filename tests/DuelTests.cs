@@ -78,6 +78,7 @@ namespace Snakes.Tests
             Assert.Equal(2, game.Screen.Split('\n').Count(l => l == "Lives left: 10"));
 
             hold(120, "RightControl Tab A Right");
+            Assert.True(player(0).AmmoBarValue < 1 && player(1).AmmoBarValue < 1);
             killPlayerOne();
             Assert.Equal(0, CustomMode.Get.LifesLeft[1]);
             Assert.True(CustomMode.Get.LifesLeft[0] > 0);
@@ -207,6 +208,7 @@ namespace Snakes.Tests
         public void EachItemFallsToTheFloorAndIsPickedUp(string kind)
         {
             startDuel(0);
+            game.Game.Level.CreateItemsEnabled = false;
             Player one = player(0);
             one.Position = new Vector2(20, 1.6f);
             player(1).Position = new Vector2(35, 1.6f);
@@ -297,7 +299,7 @@ namespace Snakes.Tests
                 Guide.SimulateTrialMode = true;
             }
         }
-    
+
         /// <summary>Collects the game's failed Trace assertions, which the fixture otherwise silences.</summary>
         private class FailureListener : System.Diagnostics.TraceListener
         {
