@@ -5,49 +5,39 @@ using System.Diagnostics;
 
 namespace Microsoft.Xna.Framework.Audio
 {
-    public enum SoundState { Playing, Paused, Stopped }
+    public enum SoundState { Playing, Stopped }
 
-    public class SoundEffect : IDisposable
+    public class SoundEffect
     {
-        private readonly string name;
         private readonly TimeSpan duration;
 
-        internal SoundEffect(string name, TimeSpan duration)
+        internal SoundEffect(TimeSpan duration)
         {
-            this.name = name;
             this.duration = duration;
         }
 
-        public string Name { get { return name; } }
         public TimeSpan Duration { get { return duration; } }
 
         public bool Play(float volume, float pitch, float pan)
         {
             SoundEffectInstance instance = CreateInstance();
             instance.Volume = volume;
-            instance.Pitch = pitch;
-            instance.Pan = pan;
             instance.Play();
             return true;
         }
 
         public SoundEffectInstance CreateInstance() { return new SoundEffectInstance(this); }
-
-        public void Dispose() { }
     }
 
-    public class SoundEffectInstance : IDisposable
+    public class SoundEffectInstance
     {
         private readonly SoundEffect soundEffect;
         private readonly Stopwatch played = new Stopwatch();
-        private bool playing;
         private float volume = 1;
 
         internal SoundEffectInstance(SoundEffect soundEffect) { this.soundEffect = soundEffect; }
 
         public bool IsLooped { get; set; }
-        public float Pitch { get; set; }
-        public float Pan { get; set; }
 
         public float Volume
         {
@@ -66,12 +56,11 @@ namespace Microsoft.Xna.Framework.Audio
         {
             get
             {
-                if (playing && !IsLooped && played.Elapsed >= soundEffect.Duration)
+                if (played.IsRunning && !IsLooped && played.Elapsed >= soundEffect.Duration)
                 {
-                    playing = false;
                     played.Reset();
                 }
-                return playing ? (played.IsRunning ? SoundState.Playing : SoundState.Paused) : SoundState.Stopped;
+                return played.IsRunning ? SoundState.Playing : SoundState.Stopped;
             }
         }
 
@@ -79,22 +68,13 @@ namespace Microsoft.Xna.Framework.Audio
         {
             if (State == SoundState.Stopped)
             {
-                played.Reset();
+                played.Restart();
             }
-            playing = true;
-            played.Start();
         }
-
-        public void Pause() { played.Stop(); }
-        public void Resume() { Play(); }
-        public void Stop() { Stop(true); }
 
         public void Stop(bool immediate)
         {
-            playing = false;
             played.Reset();
         }
-
-        public void Dispose() { Stop(); }
     }
 }

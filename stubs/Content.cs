@@ -1,7 +1,7 @@
 // Stand-in for the XNA Game Studio 3.1 framework: the content manager. It finds the file of an
 // asset under its root directory (`\` and `/` alike, any case, any extension) and reads the
-// placeholder formats of src/Content: PNG textures (size from the header), WAV sounds and songs
-// (length from the header), a plain font description, .fx files (the parameters and techniques
+// placeholder formats of src/Content: PNG textures (size from the header), WAV sounds (length
+// from the header) and songs, a plain font description, .fx files (the parameters and techniques
 // they declare) and plain text models (bones, meshes, skinning clips).
 using System;
 using System.Collections.Generic;
@@ -36,7 +36,6 @@ namespace Microsoft.Xna.Framework.Content
         }
 
         public string RootDirectory { get; set; }
-        public IServiceProvider ServiceProvider { get { return serviceProvider; } }
 
         public T Load<T>(string assetName)
         {
@@ -115,11 +114,11 @@ namespace Microsoft.Xna.Framework.Content
             }
             if (type == typeof(SoundEffect))
             {
-                return new SoundEffect(assetName, wavDuration(path));
+                return new SoundEffect(wavDuration(path));
             }
             if (type == typeof(Song))
             {
-                return new Song(Path.GetFileNameWithoutExtension(path), wavDuration(path));
+                return new Song(Path.GetFileNameWithoutExtension(path));
             }
             if (type == typeof(SpriteFont))
             {

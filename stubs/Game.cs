@@ -24,9 +24,6 @@ namespace Microsoft.Xna.Framework
         }
 
         public TimeSpan ElapsedGameTime { get { return elapsedGameTime; } }
-        public TimeSpan TotalGameTime { get { return totalGameTime; } }
-        public TimeSpan ElapsedRealTime { get { return elapsedGameTime; } }
-        public TimeSpan TotalRealTime { get { return totalGameTime; } }
     }
 
     public class GameComponent : IDisposable
@@ -51,10 +48,8 @@ namespace Microsoft.Xna.Framework
     {
         public DrawableGameComponent(Game game) : base(game)
         {
-            Visible = true;
         }
 
-        public bool Visible { get; set; }
         public GraphicsDevice GraphicsDevice { get { return Game.GraphicsDevice; } }
 
         public override void Initialize()
@@ -111,7 +106,6 @@ namespace Microsoft.Xna.Framework
             Viewport viewport = new Viewport();
             viewport.Width = PreferredBackBufferWidth;
             viewport.Height = PreferredBackBufferHeight;
-            viewport.MaxDepth = 1;
             graphicsDevice.Viewport = viewport;
         }
     }
@@ -174,7 +168,7 @@ namespace Microsoft.Xna.Framework
             foreach (GameComponent component in components)
             {
                 DrawableGameComponent drawable = component as DrawableGameComponent;
-                if (drawable != null && drawable.Visible)
+                if (drawable != null)
                 {
                     drawable.Draw(gameTime);
                 }

@@ -38,7 +38,6 @@ namespace Microsoft.Xna.Framework.GamerServices
         }
 
         public PlayerIndex PlayerIndex { get; private set; }
-        public bool IsSignedInToLive { get { return false; } }
     }
 
     public class SignedInGamerCollection : List<SignedInGamer>

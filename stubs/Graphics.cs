@@ -50,7 +50,6 @@ namespace Microsoft.Xna.Framework.Graphics
         public byte A { get { return a; } set { a = value; } }
 
         public Vector3 ToVector3() { return new Vector3(r / 255f, g / 255f, b / 255f); }
-        public Vector4 ToVector4() { return new Vector4(r / 255f, g / 255f, b / 255f, a / 255f); }
 
         public static Color Black { get { return new Color(0, 0, 0); } }
         public static Color White { get { return new Color(255, 255, 255); } }
@@ -72,8 +71,7 @@ namespace Microsoft.Xna.Framework.Graphics
     public abstract class GraphicsResource : IDisposable
     {
         public string Name { get; set; }
-        public bool IsDisposed { get; private set; }
-        public virtual void Dispose() { IsDisposed = true; }
+        public virtual void Dispose() { }
     }
 
     public class RenderState
@@ -110,12 +108,6 @@ namespace Microsoft.Xna.Framework.Graphics
         public SamplerState this[int index] { get { return states[index]; } }
     }
 
-    public class TextureCollection
-    {
-        private readonly Texture[] textures = new Texture[16];
-        public Texture this[int index] { get { return textures[index]; } set { textures[index] = value; } }
-    }
-
     [Serializable]
     public struct Viewport
     {
@@ -123,8 +115,6 @@ namespace Microsoft.Xna.Framework.Graphics
         public int Y;
         public int Width;
         public int Height;
-        public float MinDepth;
-        public float MaxDepth;
 
         public float AspectRatio { get { return Height == 0 ? 0 : (float)Width / Height; } }
 
@@ -144,12 +134,10 @@ namespace Microsoft.Xna.Framework.Graphics
     {
         private readonly RenderState renderState = new RenderState();
         private readonly SamplerStateCollection samplerStates = new SamplerStateCollection();
-        private readonly TextureCollection textures = new TextureCollection();
         private readonly PresentationParameters presentationParameters = new PresentationParameters();
 
         public RenderState RenderState { get { return renderState; } }
         public SamplerStateCollection SamplerStates { get { return samplerStates; } }
-        public TextureCollection Textures { get { return textures; } }
         public PresentationParameters PresentationParameters { get { return presentationParameters; } }
         public Viewport Viewport { get; set; }
         public VertexDeclaration VertexDeclaration { get; set; }
@@ -228,7 +216,6 @@ namespace Microsoft.Xna.Framework.Graphics
             this.characters = characters;
         }
 
-        public int LineSpacing { get { return lineSpacing; } }
         public IList<char> Characters { get { return characters.ToCharArray(); } }
 
         /// <summary>Fixed advance for each character; a character the font lacks is an error, as in XNA.</summary>
@@ -548,7 +535,6 @@ namespace Microsoft.Xna.Framework.Graphics
             this.elements = (VertexElement[])elements.Clone();
         }
 
-        public VertexElement[] GetVertexElements() { return (VertexElement[])elements.Clone(); }
     }
 
     [Serializable]

@@ -18,18 +18,14 @@ namespace Microsoft.Xna.Framework.Input
         OemOpenBrackets = 219, OemCloseBrackets = 221
     }
 
-    public enum KeyState { Up, Down }
-
     public struct KeyboardState
     {
         private readonly Keys[] pressed;
 
         public KeyboardState(params Keys[] keys) { pressed = keys; }
 
-        public KeyState this[Keys key] { get { return IsKeyDown(key) ? KeyState.Down : KeyState.Up; } }
         public bool IsKeyDown(Keys key) { return pressed != null && Array.IndexOf(pressed, key) >= 0; }
         public bool IsKeyUp(Keys key) { return !IsKeyDown(key); }
-        public Keys[] GetPressedKeys() { return pressed == null ? new Keys[0] : (Keys[])pressed.Clone(); }
     }
 
     public static class Keyboard
@@ -101,8 +97,6 @@ namespace Microsoft.Xna.Framework.Input
 
     public enum ButtonState { Released, Pressed }
 
-    public enum Buttons { A, B, X, Y, Start, Back, LeftShoulder, RightShoulder, LeftStick, RightStick }
-
     public struct GamePadButtons
     {
         public ButtonState A { get { return ButtonState.Released; } }
@@ -139,12 +133,10 @@ namespace Microsoft.Xna.Framework.Input
     /// <summary>The state of a pad that is not connected: nothing pressed.</summary>
     public struct GamePadState
     {
-        public bool IsConnected { get { return false; } }
         public GamePadButtons Buttons { get { return new GamePadButtons(); } }
         public GamePadDPad DPad { get { return new GamePadDPad(); } }
         public GamePadThumbSticks ThumbSticks { get { return new GamePadThumbSticks(); } }
         public GamePadTriggers Triggers { get { return new GamePadTriggers(); } }
-        public bool IsButtonDown(Buttons button) { return false; }
     }
 
     public static class GamePad

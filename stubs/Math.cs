@@ -10,25 +10,11 @@ namespace Microsoft.Xna.Framework
     public static class MathHelper
     {
         public const float Pi = (float)Math.PI;
-        public const float TwoPi = (float)(Math.PI * 2);
         public const float PiOver2 = (float)(Math.PI / 2);
-        public const float PiOver4 = (float)(Math.PI / 4);
 
         public static float ToRadians(float degrees) { return degrees * (Pi / 180f); }
-        public static float ToDegrees(float radians) { return radians * (180f / Pi); }
         public static float Clamp(float value, float min, float max) { return value < min ? min : (value > max ? max : value); }
-        public static float Lerp(float a, float b, float amount) { return a + (b - a) * amount; }
-        public static float Min(float a, float b) { return Math.Min(a, b); }
-        public static float Max(float a, float b) { return Math.Max(a, b); }
-        public static float Distance(float a, float b) { return Math.Abs(a - b); }
 
-        public static float WrapAngle(float angle)
-        {
-            angle = (float)Math.IEEERemainder(angle, TwoPi);
-            if (angle <= -Pi) angle += TwoPi;
-            else if (angle > Pi) angle -= TwoPi;
-            return angle;
-        }
     }
 
     [Serializable]
@@ -42,8 +28,6 @@ namespace Microsoft.Xna.Framework
 
         public static Vector2 Zero { get { return new Vector2(0, 0); } }
         public static Vector2 One { get { return new Vector2(1, 1); } }
-        public static Vector2 UnitX { get { return new Vector2(1, 0); } }
-        public static Vector2 UnitY { get { return new Vector2(0, 1); } }
 
         public float Length() { return (float)Math.Sqrt(X * X + Y * Y); }
         public float LengthSquared() { return X * X + Y * Y; }
@@ -55,13 +39,8 @@ namespace Microsoft.Xna.Framework
             Y /= l;
         }
 
-        public static Vector2 Normalize(Vector2 v) { v.Normalize(); return v; }
         public static float Dot(Vector2 a, Vector2 b) { return a.X * b.X + a.Y * b.Y; }
         public static float Distance(Vector2 a, Vector2 b) { return (a - b).Length(); }
-        public static float DistanceSquared(Vector2 a, Vector2 b) { return (a - b).LengthSquared(); }
-        public static Vector2 Min(Vector2 a, Vector2 b) { return new Vector2(Math.Min(a.X, b.X), Math.Min(a.Y, b.Y)); }
-        public static Vector2 Max(Vector2 a, Vector2 b) { return new Vector2(Math.Max(a.X, b.X), Math.Max(a.Y, b.Y)); }
-        public static Vector2 Lerp(Vector2 a, Vector2 b, float amount) { return a + (b - a) * amount; }
 
         public static Vector2 Reflect(Vector2 vector, Vector2 normal)
         {
@@ -104,19 +83,9 @@ namespace Microsoft.Xna.Framework
 
         public Vector3(float x, float y, float z) { X = x; Y = y; Z = z; }
         public Vector3(float value) { X = value; Y = value; Z = value; }
-        public Vector3(Vector2 v, float z) { X = v.X; Y = v.Y; Z = z; }
 
         public static Vector3 Zero { get { return new Vector3(0, 0, 0); } }
-        public static Vector3 One { get { return new Vector3(1, 1, 1); } }
-        public static Vector3 UnitX { get { return new Vector3(1, 0, 0); } }
-        public static Vector3 UnitY { get { return new Vector3(0, 1, 0); } }
-        public static Vector3 UnitZ { get { return new Vector3(0, 0, 1); } }
-        public static Vector3 Up { get { return new Vector3(0, 1, 0); } }
-        public static Vector3 Down { get { return new Vector3(0, -1, 0); } }
         public static Vector3 Right { get { return new Vector3(1, 0, 0); } }
-        public static Vector3 Left { get { return new Vector3(-1, 0, 0); } }
-        public static Vector3 Forward { get { return new Vector3(0, 0, -1); } }
-        public static Vector3 Backward { get { return new Vector3(0, 0, 1); } }
 
         internal N.Vector3 ToNumerics() { return new N.Vector3(X, Y, Z); }
         internal static Vector3 From(N.Vector3 v) { return new Vector3(v.X, v.Y, v.Z); }
@@ -132,14 +101,7 @@ namespace Microsoft.Xna.Framework
             Z /= l;
         }
 
-        public static Vector3 Normalize(Vector3 v) { v.Normalize(); return v; }
-        public static float Dot(Vector3 a, Vector3 b) { return a.X * b.X + a.Y * b.Y + a.Z * b.Z; }
-        public static Vector3 Cross(Vector3 a, Vector3 b) { return From(N.Vector3.Cross(a.ToNumerics(), b.ToNumerics())); }
-        public static float Distance(Vector3 a, Vector3 b) { return (a - b).Length(); }
-        public static Vector3 Lerp(Vector3 a, Vector3 b, float amount) { return a + (b - a) * amount; }
         public static Vector3 Transform(Vector3 v, Matrix m) { return From(N.Vector3.Transform(v.ToNumerics(), m.ToNumerics())); }
-        public static Vector3 TransformNormal(Vector3 v, Matrix m) { return From(N.Vector3.TransformNormal(v.ToNumerics(), m.ToNumerics())); }
-        public static Vector3 Transform(Vector3 v, Quaternion q) { return From(N.Vector3.Transform(v.ToNumerics(), q.ToNumerics())); }
 
         public static Vector3 operator +(Vector3 a, Vector3 b) { return new Vector3(a.X + b.X, a.Y + b.Y, a.Z + b.Z); }
         public static Vector3 operator -(Vector3 a, Vector3 b) { return new Vector3(a.X - b.X, a.Y - b.Y, a.Z - b.Z); }
@@ -168,14 +130,6 @@ namespace Microsoft.Xna.Framework
 
         public Vector4(float x, float y, float z, float w) { X = x; Y = y; Z = z; W = w; }
         public Vector4(Vector3 v, float w) { X = v.X; Y = v.Y; Z = v.Z; W = w; }
-        public Vector4(Vector2 v, float z, float w) { X = v.X; Y = v.Y; Z = z; W = w; }
-        public Vector4(float value) { X = value; Y = value; Z = value; W = value; }
-
-        public static Vector4 Zero { get { return new Vector4(0); } }
-        public static Vector4 One { get { return new Vector4(1); } }
-
-        public float Length() { return (float)Math.Sqrt(X * X + Y * Y + Z * Z + W * W); }
-        public static Vector4 Lerp(Vector4 a, Vector4 b, float amount) { return a + (b - a) * amount; }
 
         public static Vector4 operator +(Vector4 a, Vector4 b) { return new Vector4(a.X + b.X, a.Y + b.Y, a.Z + b.Z, a.W + b.W); }
         public static Vector4 operator -(Vector4 a, Vector4 b) { return new Vector4(a.X - b.X, a.Y - b.Y, a.Z - b.Z, a.W - b.W); }
@@ -193,41 +147,12 @@ namespace Microsoft.Xna.Framework
     }
 
     [Serializable]
-    public struct Quaternion : IEquatable<Quaternion>
-    {
-        public float X;
-        public float Y;
-        public float Z;
-        public float W;
-
-        public Quaternion(float x, float y, float z, float w) { X = x; Y = y; Z = z; W = w; }
-
-        public static Quaternion Identity { get { return new Quaternion(0, 0, 0, 1); } }
-
-        internal N.Quaternion ToNumerics() { return new N.Quaternion(X, Y, Z, W); }
-        internal static Quaternion From(N.Quaternion q) { return new Quaternion(q.X, q.Y, q.Z, q.W); }
-
-        public static Quaternion CreateFromAxisAngle(Vector3 axis, float angle) { return From(N.Quaternion.CreateFromAxisAngle(axis.ToNumerics(), angle)); }
-        public static Quaternion CreateFromRotationMatrix(Matrix m) { return From(N.Quaternion.CreateFromRotationMatrix(m.ToNumerics())); }
-        public static Quaternion Slerp(Quaternion a, Quaternion b, float amount) { return From(N.Quaternion.Slerp(a.ToNumerics(), b.ToNumerics(), amount)); }
-        public static Quaternion Normalize(Quaternion q) { return From(N.Quaternion.Normalize(q.ToNumerics())); }
-        public static Quaternion operator *(Quaternion a, Quaternion b) { return From(N.Quaternion.Multiply(a.ToNumerics(), b.ToNumerics())); }
-        public static bool operator ==(Quaternion a, Quaternion b) { return a.X == b.X && a.Y == b.Y && a.Z == b.Z && a.W == b.W; }
-        public static bool operator !=(Quaternion a, Quaternion b) { return !(a == b); }
-
-        public bool Equals(Quaternion other) { return this == other; }
-        public override bool Equals(object obj) { return obj is Quaternion && this == (Quaternion)obj; }
-        public override int GetHashCode() { return ToNumerics().GetHashCode(); }
-    }
-
-    [Serializable]
     public struct Plane
     {
         public Vector3 Normal;
         public float D;
 
         public Plane(Vector3 normal, float d) { Normal = normal; D = d; }
-        public Plane(float a, float b, float c, float d) { Normal = new Vector3(a, b, c); D = d; }
     }
 
     [Serializable]
@@ -260,17 +185,6 @@ namespace Microsoft.Xna.Framework
 
         public static Matrix Identity { get { return From(N.Matrix4x4.Identity); } }
 
-        public Vector3 Translation
-        {
-            get { return new Vector3(M41, M42, M43); }
-            set { M41 = value.X; M42 = value.Y; M43 = value.Z; }
-        }
-
-        public Vector3 Right { get { return new Vector3(M11, M12, M13); } }
-        public Vector3 Up { get { return new Vector3(M21, M22, M23); } }
-        public Vector3 Backward { get { return new Vector3(M31, M32, M33); } }
-        public Vector3 Forward { get { return new Vector3(-M31, -M32, -M33); } }
-
         public static Matrix CreateTranslation(Vector3 position) { return From(N.Matrix4x4.CreateTranslation(position.ToNumerics())); }
         public static Matrix CreateTranslation(float x, float y, float z) { return From(N.Matrix4x4.CreateTranslation(x, y, z)); }
         public static Matrix CreateScale(float scale) { return From(N.Matrix4x4.CreateScale(scale)); }
@@ -279,8 +193,6 @@ namespace Microsoft.Xna.Framework
         public static Matrix CreateRotationX(float radians) { return From(N.Matrix4x4.CreateRotationX(radians)); }
         public static Matrix CreateRotationY(float radians) { return From(N.Matrix4x4.CreateRotationY(radians)); }
         public static Matrix CreateRotationZ(float radians) { return From(N.Matrix4x4.CreateRotationZ(radians)); }
-        public static Matrix CreateFromAxisAngle(Vector3 axis, float angle) { return From(N.Matrix4x4.CreateFromAxisAngle(axis.ToNumerics(), angle)); }
-        public static Matrix CreateFromQuaternion(Quaternion q) { return From(N.Matrix4x4.CreateFromQuaternion(q.ToNumerics())); }
 
         public static Matrix CreateLookAt(Vector3 cameraPosition, Vector3 cameraTarget, Vector3 cameraUpVector)
         {
@@ -290,11 +202,6 @@ namespace Microsoft.Xna.Framework
         public static Matrix CreatePerspectiveFieldOfView(float fieldOfView, float aspectRatio, float nearPlaneDistance, float farPlaneDistance)
         {
             return From(N.Matrix4x4.CreatePerspectiveFieldOfView(fieldOfView, aspectRatio, nearPlaneDistance, farPlaneDistance));
-        }
-
-        public static Matrix CreateOrthographicOffCenter(float left, float right, float bottom, float top, float zNear, float zFar)
-        {
-            return From(N.Matrix4x4.CreateOrthographicOffCenter(left, right, bottom, top, zNear, zFar));
         }
 
         public static Matrix CreateReflection(Plane value)
@@ -309,25 +216,9 @@ namespace Microsoft.Xna.Framework
             return From(result);
         }
 
-        public static Matrix Transpose(Matrix m) { return From(N.Matrix4x4.Transpose(m.ToNumerics())); }
         public static Matrix Lerp(Matrix a, Matrix b, float amount) { return From(N.Matrix4x4.Lerp(a.ToNumerics(), b.ToNumerics(), amount)); }
-        public static Matrix Multiply(Matrix a, Matrix b) { return a * b; }
-
-        public bool Decompose(out Vector3 scale, out Quaternion rotation, out Vector3 translation)
-        {
-            N.Vector3 s, t;
-            N.Quaternion r;
-            bool ok = N.Matrix4x4.Decompose(ToNumerics(), out s, out r, out t);
-            scale = Vector3.From(s);
-            rotation = Quaternion.From(r);
-            translation = Vector3.From(t);
-            return ok;
-        }
 
         public static Matrix operator *(Matrix a, Matrix b) { return From(a.ToNumerics() * b.ToNumerics()); }
-        public static Matrix operator *(Matrix a, float s) { return From(a.ToNumerics() * s); }
-        public static Matrix operator +(Matrix a, Matrix b) { return From(a.ToNumerics() + b.ToNumerics()); }
-        public static Matrix operator -(Matrix a, Matrix b) { return From(a.ToNumerics() - b.ToNumerics()); }
         public static bool operator ==(Matrix a, Matrix b) { return a.ToNumerics() == b.ToNumerics(); }
         public static bool operator !=(Matrix a, Matrix b) { return !(a == b); }
 
@@ -344,7 +235,6 @@ namespace Microsoft.Xna.Framework
 
         public Point(int x, int y) { X = x; Y = y; }
 
-        public static Point Zero { get { return new Point(0, 0); } }
         public static bool operator ==(Point a, Point b) { return a.X == b.X && a.Y == b.Y; }
         public static bool operator !=(Point a, Point b) { return !(a == b); }
         public bool Equals(Point other) { return this == other; }
@@ -362,17 +252,11 @@ namespace Microsoft.Xna.Framework
 
         public Rectangle(int x, int y, int width, int height) { X = x; Y = y; Width = width; Height = height; }
 
-        public static Rectangle Empty { get { return new Rectangle(); } }
         public int Left { get { return X; } }
         public int Right { get { return X + Width; } }
         public int Top { get { return Y; } }
         public int Bottom { get { return Y + Height; } }
-        public Point Center { get { return new Point(X + Width / 2, Y + Height / 2); } }
         public Point Location { get { return new Point(X, Y); } set { X = value.X; Y = value.Y; } }
-
-        public bool Contains(int x, int y) { return x >= X && x < Right && y >= Y && y < Bottom; }
-        public bool Contains(Point p) { return Contains(p.X, p.Y); }
-        public bool Intersects(Rectangle r) { return r.X < Right && X < r.Right && r.Y < Bottom && Y < r.Bottom; }
 
         public static bool operator ==(Rectangle a, Rectangle b) { return a.X == b.X && a.Y == b.Y && a.Width == b.Width && a.Height == b.Height; }
         public static bool operator !=(Rectangle a, Rectangle b) { return !(a == b); }

@@ -13,16 +13,13 @@ namespace Microsoft.Xna.Framework.Media
     public class Song
     {
         private readonly string name;
-        private readonly TimeSpan duration;
 
-        internal Song(string name, TimeSpan duration)
+        internal Song(string name)
         {
             this.name = name;
-            this.duration = duration;
         }
 
         public string Name { get { return name; } }
-        public TimeSpan Duration { get { return duration; } }
     }
 
     public class Album
@@ -55,7 +52,7 @@ namespace Microsoft.Xna.Framework.Media
             foreach (string folder in Directory.GetDirectories(music).OrderBy(d => d))
             {
                 List<Song> songs = Directory.GetFiles(folder).OrderBy(f => f)
-                    .Select(f => new Song(Path.GetFileNameWithoutExtension(f), TimeSpan.Zero)).ToList();
+                    .Select(f => new Song(Path.GetFileNameWithoutExtension(f))).ToList();
                 if (songs.Count > 0)
                 {
                     albums.Add(new Album(Path.GetFileName(folder), songs));

@@ -11,8 +11,6 @@ namespace Microsoft.Xna.Framework.Storage
 
         private StorageDevice() { }
 
-        public bool IsConnected { get { return true; } }
-
         public StorageContainer OpenContainer(string titleName)
         {
             if (string.IsNullOrEmpty(titleName))
@@ -32,8 +30,7 @@ namespace Microsoft.Xna.Framework.Storage
         internal StorageContainer(string path) { this.path = path; }
 
         public string Path { get { return path; } }
-        public bool IsDisposed { get; private set; }
 
-        public void Dispose() { IsDisposed = true; }
+        public void Dispose() { }
     }
 }
