@@ -159,7 +159,7 @@ namespace Snakes
                     }
                     break;
                 case 3:
-                    if (controller.TargetVector!=Vector2.Zero)
+                    if (controller.TargetVector!=Vector2.Zero || (controller is KeyboardController && controller.Target != 0))
                     {
                         nextTutorialStep();
                     }
