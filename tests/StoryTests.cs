@@ -97,8 +97,21 @@ namespace Snakes.Tests
 
             game.press("RightShift");
             Assert.IsType<LevelSelectionMenu>(game.Game.CurrentMenu);
+            game.press("RightShift");
+
+            // Story Mode again: Continue lists the unlocked levels, New game clears the progress
+            choose("Defeat waves of enemies");
+            choose("Continue previous game");
+            Assert.IsType<LevelSelectionMenu>(game.Game.CurrentMenu);
             game.press("Right");
             Assert.Contains("The Cave", game.Screen);
+            game.press("RightShift");
+            choose("Defeat waves of enemies");
+            choose("Start new game");
+            choose("You should start with");
+            Assert.Equal(1, story.UnlockedLevels);
+            Assert.Empty(story.PlayerPerks);
+            Assert.False(TutorialMode.Get.TutorialDone);
         }
 
         [Fact]
@@ -176,7 +189,8 @@ namespace Snakes.Tests
         [InlineData(true, 0, "Next level", 1)]
         [InlineData(true, 1, "Buy full game", 1)]
         [InlineData(false, 1, "Next level", 2)]
-        public void TheTrialEndsTheStoryAfterTheCave(bool trial, int active, string offered, int activeAfterAccept)
+        [InlineData(false, 4, "Continue", 5)]
+        public void AWonLevelGoesOnOnlyAsFarAsTheTrialAllows(bool trial, int active, string offered, int activeAfterAccept)
         {
             try
             {
