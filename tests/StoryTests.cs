@@ -119,9 +119,8 @@ namespace Snakes.Tests
         {
             newStory();
             game.press("RightShift");
-            game.runUntil(() => game.Game.Level.Players.Skip(1).Any(p => !p.IsDead), 300);
-            game.Game.Level.Players[0].die();
-            game.run(2);
+            // the human stands still until the enemies of the first waves kill him
+            game.runUntil(() => story.HasEnded, 60 * 600);
 
             Assert.IsType<StoryGameEndedMenu>(game.Game.CurrentMenu);
             Assert.False(story.Win);
