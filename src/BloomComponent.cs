@@ -94,7 +94,6 @@ namespace Snakes
         private void drawPass(Texture2D texture, RenderTarget2D target, Effect effect)
         {
             GraphicsDevice.SetRenderTarget(0, target);
-            Viewport viewport = GraphicsDevice.Viewport;
             int width = target == null ? GraphicsDevice.PresentationParameters.BackBufferWidth : target.GetTexture().Width;
             int height = target == null ? GraphicsDevice.PresentationParameters.BackBufferHeight : target.GetTexture().Height;
 
