@@ -88,7 +88,7 @@ namespace Snakes
                     }
 
                     Matrix[] boneTransforms = new Matrix[model.Bones.Count];
-                    model.CopyBoneTransformsTo(boneTransforms);
+                    model.CopyAbsoluteBoneTransformsTo(boneTransforms);
 
                     // Only the X and Y of the bone's absolute translation are used, because
                     // navigation is done on the 2D plane.

@@ -208,8 +208,6 @@ namespace Snakes
 
             try
             {
-                SaveNeeded = false;
-
                 // First, open the player's storage device.
                 container = storageDevice.OpenContainer(applicationName);
 
@@ -250,6 +248,9 @@ namespace Snakes
                     tw.WriteLine(str);
                     tw.Close();
                 }
+
+                // Cleared only once the save went through, so a failed one is tried again.
+                SaveNeeded = false;
             }
             catch (Exception exc)
             {

@@ -70,7 +70,7 @@ namespace Snakes
             
             // Splits the 360-degree hue into six 60-degree sectors; hi picks the sector and f the
             // position inside it.
-            hue /= 60.0f;
+            hue = (hue % 360.0f) / 60.0f;
 
             int hi = (int) Math.Floor(hue);
             float f = hue - hi;
@@ -85,7 +85,6 @@ namespace Snakes
                 case 2: retval.X = p; retval.Y = val; retval.Z = t; break;
                 case 3: retval.X = p; retval.Y = q; retval.Z = val; break;
                 case 4: retval.X = t; retval.Y = p; retval.Z = val; break;
-                // Also catches hue 360, which gives hi = 6 and the same result as hue 0.
                 default: retval.X = val; retval.Y = p; retval.Z = q; break;
             }      
 

@@ -130,7 +130,7 @@ namespace Snakes
 
         public virtual void update(float time)
         {
-            Accept = Back = false;
+            Accept = Back = Buy = false;
             Move = Jump = Target = 0;
             changeWeapon = 0;
             targetVector = Vector2.Zero;

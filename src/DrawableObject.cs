@@ -300,13 +300,9 @@ namespace Snakes
                         pFlippedNormalX.SetValue(flippedNormalX);
                     }
 
-                    // Texture and the lighting flag are set only for unanimated objects. Animated
-                    // ones draw with whatever values the shared effect currently holds.
-                    if (animationPlayer == null)
-                    {
-                        pTexture.SetValue(textures[m]);
-                        pDisableLightning.SetValue(disableLightning);
-                    }
+                    // The effect is shared, so every object sets its own texture and lighting flag.
+                    pTexture.SetValue(textures[m]);
+                    pDisableLightning.SetValue(disableLightning);
 
                     // point lights
                     if (pFrameSet.GetValueInt32() != SnakesGame.FrameCounter)
@@ -384,7 +380,8 @@ namespace Snakes
         {
             // Every animation is a time range inside the single clip "AnimationSet0". Requesting
             // the current name again does nothing. A non-null name starts on the blend player and
-            // fades in over time.
+            // fades in over time; a null name stops at once on the clip's first 40 ms, as
+            // IsAnimated starts.
             Trace.Assert(IsAnimated);
             // zero changes
             if (currentAnimation != null && name != null && 
@@ -399,7 +396,8 @@ namespace Snakes
 
             if (currentAnimation == null)
             {
-                animationPlayer.StartClip(clip, animations[name].begin, animations[name].end, looped);
+                animationPlayer.StartClip(clip, new TimeSpan(0), new TimeSpan(0, 0, 0, 0, 40), false);
+                doBlending = false;
             }
             else
             {

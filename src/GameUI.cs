@@ -36,7 +36,7 @@ namespace Snakes
             spriteBatch.Begin(SpriteBlendMode.AlphaBlend);
             RenderTools.drawTexture2D(spriteBatch, RenderTools.WhiteSquare, new Vector2(0, 0), new Vector2(RenderTools.getSafeArea().Left, RenderTools.CurrentViewportSize.Y), new Color(0, 0, 0, 70));
             RenderTools.drawTexture2D(spriteBatch, RenderTools.WhiteSquare, new Vector2(0, 0), new Vector2(RenderTools.CurrentViewportSize.X, RenderTools.getSafeArea().Top), new Color(0, 0, 0, 70));
-            RenderTools.drawTexture2D(spriteBatch, RenderTools.WhiteSquare, new Vector2(RenderTools.CurrentViewportSize.X - RenderTools.getSafeArea().Left, 0), new Vector2(RenderTools.getSafeArea().Right, RenderTools.CurrentViewportSize.Y), new Color(0, 0, 0, 70));
+            RenderTools.drawTexture2D(spriteBatch, RenderTools.WhiteSquare, new Vector2(RenderTools.CurrentViewportSize.X - RenderTools.getSafeArea().Left, 0), new Vector2(RenderTools.getSafeArea().Left, RenderTools.CurrentViewportSize.Y), new Color(0, 0, 0, 70));
             RenderTools.drawTexture2D(spriteBatch, RenderTools.WhiteSquare, new Vector2(0, RenderTools.CurrentViewportSize.Y - RenderTools.getSafeArea().Top), new Vector2(RenderTools.CurrentViewportSize.X, RenderTools.getSafeArea().Top), new Color(0, 0, 0, 70));
             spriteBatch.End();
         }

@@ -80,8 +80,8 @@ namespace Snakes
             try
             {
                 MediaPlayer.IsRepeating = true;
-                // This sets the full user volume with no 0.7 factor, unlike the setter.
-                MediaPlayer.Volume = UserMusicVolume;
+                // The player gets 70 % of the user volume, as in the setter.
+                MediaPlayer.Volume = UserMusicVolume * 0.7f;
                 // Set indices past the built-in sets pick albums from the media library, e.g. with
                 // 2 sets, index 3 is album 1.
                 if (currentSet < songsSets.Count)

@@ -43,7 +43,7 @@ namespace Snakes
             albumsTitles.Clear();
 
             foreach (Album album in MusicManager.MediaLibrary.Albums)
-                albumsTitles.Add(album.Artist + (!album.Name.Equals("") && !album.Artist.Equals("") ? " - " : "") + album.Name);
+                albumsTitles.Add(album.Artist.Name + (!album.Name.Equals("") && !album.Artist.Name.Equals("") ? " - " : "") + album.Name);
         }
 
         public override void update(float time)

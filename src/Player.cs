@@ -238,7 +238,7 @@ namespace Snakes
             if (isPerkEnabled(Perk.FastTargeting))
                 targetingSpeed *= 1.35f;
             // Shrinks the colliders to 0.9 and stores the same scale so draw and createFeet follow
-            // it. The feet are not rebuilt here, unlike in enlarge.
+            // it, then rebuilds the feet from them, as enlarge does.
             if (isPerkEnabled(Perk.Smaller))
             {
                 foreach (Polygon polygon in Colliders)
@@ -248,6 +248,7 @@ namespace Snakes
                     polygon.computeMiddleAndBoundingRect();
                 }
                 modelScale = 0.9f;
+                createFeet();
             }
             perksApplied = true;
         }

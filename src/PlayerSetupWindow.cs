@@ -194,8 +194,8 @@ namespace Snakes
         }
 
 		/// <summary>
-		/// Per-frame input for a claimed window: move the cursor, change the focused value, then
-		/// recompute whether the loadout can be marked ready.
+		/// Per-frame input for a claimed window: move the cursor, change the focused value (both
+		/// only while not ready), then recompute whether the loadout can be marked ready.
 		/// </summary>
 		public void update (float time)
 		{
@@ -204,19 +204,19 @@ namespace Snakes
 
 				ActiveController.update (time);
 
-                if (isStoryMode) {
+                if (isStoryMode && !IsReady) {
                     // Story mode cycles through rows 1-6 only; for example, stepping up from row 1
                     // gives positiveMod(-1, 6) + 1 = 6, the melee row.
                     activeItem = CommonTools.positiveMod(activeItem - 1 - ActiveController.StepY, 6) + 1;
-                } else {
+                } else if (!IsReady) {
                     activeItem = CommonTools.positiveMod(activeItem - ActiveController.StepY, arrowPositions.Count);
                 }
 
-				if (activeItem == 0) {
+				if (activeItem == 0 && !IsReady) {
 					currentHue = MathHelper.Clamp (currentHue + ActiveController.Move * time, 0f, 1f);
 				}
 
-				if (activeItem >= 1 && activeItem <= 6) {
+				if (activeItem >= 1 && activeItem <= 6 && !IsReady) {
 					// Rows 1-3 give type 0, 4-5 give type 1 and 6 gives type 2; this assumes the
 					// Weapon.Type values run Primary, Secondary, Melee in that order.
 					Weapon.Type type =  (Weapon.Type)(activeItem < 4 ? 0 : activeItem < 6 ? 1 : 2);
@@ -227,7 +227,7 @@ namespace Snakes
 					weapons [pos] = Weapon.nextWeapon (weapons [pos], ActiveController.StepX, isStoryMode);
 				}
 
-				if (activeItem >= 7 && activeItem <= 8) {
+				if (activeItem >= 7 && activeItem <= 8 && !IsReady) {
 					// Perks wrap through the seven values, so stepping right from 6 goes back to
 					// 0.
 					perks [activeItem - 7] = (Player.Perk)CommonTools.positiveMod ((int)perks [activeItem - 7] + ActiveController.StepX, 7);

@@ -356,13 +356,13 @@ namespace Snakes
             float minX = Math.Min(startPos.X, endPos.X);
             float maxX = Math.Max(startPos.X, endPos.X);
             var B = gameObject.polygonsBags;
-            // Guesses a bag index by scaling minX against the bags' x span, then walks to the bag
-            // just before minX; bags must be sorted by x.
-            int startIndex = (int)(gameObject.polygonsBags.Count *
-                    (minX / (B.Last().x - B.First().x)));
+            // Guesses a bag index by scaling minX against the bags' x span, kept inside the list,
+            // then walks to the bag just before minX; bags must be sorted by x.
+            int startIndex = (int)MathHelper.Clamp(gameObject.polygonsBags.Count *
+                    (minX / (B.Last().x - B.First().x)), 0, B.Count - 1);
             for (; startIndex < B.Count - 1 && B[startIndex].x < minX; startIndex++);
             for (; startIndex > 0 && B[startIndex].x > minX; startIndex--);
-            int endIndex = (int)(gameObject.polygonsBags.Count * (maxX / (B.Last().x - B.First().x)));
+            int endIndex = (int)MathHelper.Clamp(gameObject.polygonsBags.Count * (maxX / (B.Last().x - B.First().x)), 0, B.Count - 1);
             for (; endIndex > 0 && B[endIndex].x > maxX; endIndex--);
             for (; endIndex < B.Count - 1 && B[endIndex].x < maxX; endIndex++);
             // Widening by one bag each side catches polygons that extend past their bag's x.

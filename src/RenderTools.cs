@@ -123,17 +123,18 @@ namespace Snakes
 
             RenderState renderState = device.RenderState;
             renderState.AlphaBlendEnable = true;
+            // The restore at the end of each call turns these off again, so they are set on
+            // every call. Depth is tested but not written, so the translucent quads do not hide
+            // what is drawn behind them later.
+            renderState.AlphaTestEnable = true;
+            renderState.DepthBufferWriteEnable = false;
             if (lastRenderStateSetter != RenderStateSetter.RenderTools)
             {
                 renderState.AlphaBlendOperation = BlendFunction.Add;
                 renderState.SourceBlend = Blend.SourceAlpha;
-                renderState.AlphaTestEnable = true;
                 renderState.AlphaFunction = CompareFunction.Greater;
                 renderState.ReferenceAlpha = 0;
                 renderState.DepthBufferEnable = true;
-                // Depth is tested but not written, so the translucent quads do not hide what is
-                // drawn behind them later.
-                renderState.DepthBufferWriteEnable = false;
             }
             renderState.CullMode = drawParameters.cullMode;
             renderState.DepthBufferFunction = drawParameters.depthTestFunction;

@@ -62,8 +62,8 @@ namespace Snakes
                 {
                     //get a bullet
                     Bullet bullet = bullets[0];
-                    // Reuses the first pooled bullet marked for removal; if none is free, bullet
-                    // stays bullets[0], which nothing in this class assigns.
+                    // Reuses the first pooled bullet marked for removal; the pool grows only when
+                    // every bullet is in flight.
                     foreach (Bullet b in bulletsList)
                     {
                         if (b.MarkedForRemove)
@@ -72,6 +72,12 @@ namespace Snakes
                             bullet.construct();
                             break;                            
                         }
+                    }
+                    if (bullet == null)
+                    {
+                        bullet = createBullet();
+                        bullet.construct();
+                        bulletsList.Add(bullet);
                     }
 
                     //init bullet

@@ -739,11 +739,13 @@ namespace Snakes
             {
                 Debug.miniMapPreparation = true;
                 gameUI.Enabled = false;
-                // Requires at least two players; with fewer, index 1 is out of range.
-                level.Players[1].HasViewport = false;
+                if (level.Players.Count > 1)
+                {
+                    level.Players[1].HasViewport = false;
+                }
             }
 
-            if (keyboardState.IsKeyDown(Keys.C))
+            if (keyboardState.IsKeyDown(Keys.C) && level.Players.Count > 1)
             {
                 Level.Players[0].Position = level.Players[1].Position;
             }

@@ -419,7 +419,7 @@ namespace Snakes
                 {
                     createEnemy(1, 11, 0);
                     createEnemy(2, 3, 0);
-                    createEnemy(2, 14, 0);
+                    createEnemy(3, 14, 0);
                 }
                 if (currentWave == 2)
                 {
@@ -467,7 +467,7 @@ namespace Snakes
                     createEnemy(1, 7, 0);
                     createEnemy(2, 5, 0);
                     createEnemy(3, 15, 1);
-                    createEnemy(3, 1, 1);
+                    createEnemy(4, 1, 1);
                 }
                 if (currentWave == 4)
                 {

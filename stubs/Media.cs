@@ -22,10 +22,17 @@ namespace Microsoft.Xna.Framework.Media
         public string Name { get { return name; } }
     }
 
+    /// <summary>A folder of songs names no artist.</summary>
+    public class Artist
+    {
+        public string Name { get { return ""; } }
+    }
+
     public class Album
     {
         private readonly string name;
         private readonly List<Song> songs;
+        private readonly Artist artist = new Artist();
 
         internal Album(string name, List<Song> songs)
         {
@@ -34,7 +41,7 @@ namespace Microsoft.Xna.Framework.Media
         }
 
         public string Name { get { return name; } }
-        public string Artist { get { return ""; } }
+        public Artist Artist { get { return artist; } }
         public List<Song> Songs { get { return songs; } }
     }
 

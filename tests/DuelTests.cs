@@ -249,6 +249,51 @@ namespace Snakes.Tests
             Assert.Equal(1.5f, one.Position.Y, 1);
         }
 
+        [Fact]
+        public void AReadySetupWindowKeepsItsLoadoutUntilBackCancelsReady()
+        {
+            toLevelChoice();
+            game.press("RightControl");
+            PlayerSetupWindow window = PlayersSetupMenu.Get.Windows[0];
+            game.run(10);
+            game.press("RightControl");
+            Assert.True(window.IsReady);
+            float hue = window.CurrentHue;
+            int[] loadout = window.PrimaryWeapons.ToArray();
+
+            hold(10, "Right");
+            game.press("Down");
+            game.press("Right");
+            Assert.True(window.IsReady);
+            Assert.Equal(hue, window.CurrentHue);
+            Assert.Equal(loadout, window.PrimaryWeapons);
+
+            game.press("RightShift");
+            Assert.False(window.IsReady);
+            game.press("Down");
+            game.press("Right");
+            Assert.NotEqual(loadout, window.PrimaryWeapons);
+        }
+
+        [Fact]
+        public void TheShotgunKeepsFiringWhileEveryPooledPelletIsInFlight()
+        {
+            startDuel(0);
+            Player shooter = player(0);
+            shooter.weapons.Clear();
+            shooter.addWeapon(new Shotgun());
+            // falling at the left, firing across the arena: the first volley is still in flight at the third
+            shooter.Position = new Vector2(2, 15);
+            shooter.MoveDirection1 = Player.MoveDirection.Right;
+            player(1).Position = new Vector2(38, 1.6f);
+            game.run(10);
+
+            hold(35, "Tab");
+            shooter.ammoCollected(); // an ammo box taken after two volleys
+            hold(35, "Tab");
+            Assert.Equal(0.5f, shooter.AmmoBarValue, 3);
+        }
+
         /// <summary>Player 0 fires or swings at player 1 standing in front of it (trial locks lifted).</summary>
         [Theory]
         [InlineData(Weapon.ClusterGrenade)]

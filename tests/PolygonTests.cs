@@ -51,5 +51,20 @@ namespace Snakes.Tests
             Assert.True(collided);
             Assert.Equal(4f, hit.X, 3);
         }
+
+        /// <summary>A point leaving the level's outline on either side is stopped by the outer wall.</summary>
+        [Theory]
+        [InlineData(35, 45, 39)]
+        [InlineData(5, -5, 1)]
+        public void MovingPointAgainstTheLevelOutlineStopsAtTheOuterWall(float fromX, float toX, float wallX)
+        {
+            bool collided;
+            Vector2 normal;
+
+            Vector2 hit = Polygon.movingPointCollision(Level.Get.LevelBody, new Vector2(fromX, 12), new Vector2(toX, 12), out collided, out normal);
+
+            Assert.True(collided);
+            Assert.Equal(wallX, hit.X, 3);
+        }
     }
 }

@@ -219,6 +219,39 @@ namespace Snakes.Tests
             }
         }
 
+        /// <summary>Each enemy of a wave takes its own slot: three in the first wave of the tomb, four in the third of the glacier.</summary>
+        [Theory]
+        [InlineData(3, 1, 3)]
+        [InlineData(4, 3, 4)]
+        public void EveryEnemyOfAWaveTakesTheField(int level, int wave, int enemies)
+        {
+            System.Func<int> living = () => game.Game.Level.Players.Skip(1).Count(p => !p.IsDead);
+            try
+            {
+                newStory();
+                game.press("RightShift");
+                Guide.SimulateTrialMode = false;
+                endLevel(level + 1, level - 1, true);
+                game.press("RightControl");
+                Assert.Equal(level, story.ActiveLevel);
+                game.press("RightControl");
+                Assert.IsType<StoryPlayerSetupMenu>(game.Game.CurrentMenu);
+                game.run(10);
+                game.press("RightControl");
+                for (int i = 1; i < wave; i++)
+                {
+                    game.runUntil(() => game.Game.CurrentMode is StoryMode && game.Game.CurrentMenu == null && living() > 0, 600);
+                    game.press("T");
+                }
+                game.runUntil(() => game.Game.CurrentMode is StoryMode && game.Game.CurrentMenu == null && living() > 0, 600);
+                Assert.Equal(enemies, living());
+            }
+            finally
+            {
+                Guide.SimulateTrialMode = true;
+            }
+        }
+
         [Fact]
         public void TheTutorialWalksThroughItsStepsInOrder()
         {

@@ -164,6 +164,24 @@ namespace Snakes.Tests
             game.runUntil(() => game.Game.CurrentMenu is MainMenu && game.Game.CurrentMode is DemoMode, 600);
         }
 
+        /// <summary>A navigation marker grouped under a moved bone gives the node its place in the level.</summary>
+        [Fact]
+        public void ANavigationNodeTakesItsMarkersAbsolutePosition()
+        {
+            string folder = System.IO.Path.Combine(GameFixture.Home, "grouped-level");
+            System.IO.Directory.CreateDirectory(folder);
+            System.IO.File.WriteAllText(System.IO.Path.Combine(folder, "grouped.model"),
+                "bone ROOT -1\nbone GROUP 0 10 5 0\nbone NAVIGATION_00 1 2 1 0\nbone NAVMARK_00 2\nmesh 3\nv 0 0 0 0 0 1\nv 0.05 0 0 0 0 1\nv 0 0.05 0 0 0 1\ni 0 1 2\n");
+            Level level = new Level();
+            level.LevelBody = new GameObject();
+            level.LevelBody.setModel(new Microsoft.Xna.Framework.Content.ContentManager(game.Game.Services, folder).Load<Microsoft.Xna.Framework.Graphics.Model>("grouped"));
+            AILevelMap map = new AILevelMap();
+
+            map.buildForLevel(level);
+
+            Assert.Equal(new Vector2(12, 6), map.findClosestNavNode(Vector2.Zero).position);
+        }
+
         /// <summary>The AI walks the shortest route of the level's navigation map.</summary>
         [Theory]
         [InlineData(3, 1.5f, 22.5f, 10.5f, "3,1.5 6.5,5.5 9,5.5 11.5,5.5 14,5.5 15.5,10.5 17.5,10.5 20,10.5 22.5,10.5")]
