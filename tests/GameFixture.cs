@@ -27,6 +27,9 @@ namespace Snakes.Tests
             // A failed assertion must fail its test, not end the test process.
             Trace.Listeners.Clear();
             Console.SetOut(TextWriter.Null);
+            // The AI, spawn points and loadouts draw on the game's random numbers: a fixed seed
+            // gives every run the same fights.
+            typeof(SnakesGame).GetField("random", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, new Random(1));
             Game = new SnakesGame();
             runUntil(() => !Game.IsLoading && Game.CurrentMenu is MainMenu, 3000);
         }
