@@ -642,7 +642,9 @@ namespace Snakes
                 updateMenu(timeDelta);
 
 
-                if (currentMode != null && !isPaused && !Guide.IsVisible)
+                // A menu may have started a mode on its loading thread this frame; that mode is
+                // not updated until its start has finished.
+                if (currentMode != null && !isPaused && !Guide.IsVisible && !isLoading)
                 {
                     currentMode.update(timeDelta);
                 }
