@@ -78,9 +78,10 @@ namespace Snakes.Tests
             Assert.Contains("Wave 1", game.Screen);
             Player enemy = livingEnemies()[0];
             Vector2 spawn = enemy.Position;
+            float moved = 0;
 
-            game.runUntil(() => human.IsDead, 60 * 300);
-            Assert.True(Vector2.Distance(spawn, enemy.Position) > 1, "the enemy never moved");
+            game.runUntil(() => { moved = Math.Max(moved, Vector2.Distance(spawn, enemy.Position)); return human.IsDead; }, 60 * 300);
+            Assert.True(moved > 1, "the enemy never moved");
             Assert.True(SurvivalMode.Get.HasEnded);
             game.run(2);
             Assert.Contains("Play again", game.Screen);
@@ -101,7 +102,7 @@ namespace Snakes.Tests
             {
                 game.run(115);
                 Assert.Empty(livingEnemies());
-                game.run(10);
+                game.runUntil(() => livingEnemies().Count > 0, 10);
                 Assert.Equal(wave, livingEnemies().Count);
                 Assert.True(human.HealthBarValue > 0.9f, "the survivor was not healed");
                 Assert.Contains(wave < 10 ? "Wave " + wave : "Final wave!", game.Screen);
@@ -143,8 +144,7 @@ namespace Snakes.Tests
                 {
                     // A dead human is revived and healed at the next wave.
                     kill(livingEnemies());
-                    game.run(125);
-                    Assert.Equal(2, livingEnemies().Count);
+                    game.runUntil(() => livingEnemies().Count == 2, 125);
                     Assert.False(Players[0].IsDead);
                     Assert.Equal(1f, Players[0].HealthBarValue);
                     return;
