@@ -159,9 +159,9 @@ namespace Snakes
             }
             else
             {
-                bool outside;                
-                Vector2 results = Polygon.movingPointCollision(SnakesGame.Get.Level.Colliders, player.Position, Opponent.Position, out outside);
-                return (!outside);
+                bool blocked;
+                Polygon.movingPointCollision(SnakesGame.Get.Level.Colliders, player.Position, Opponent.Position, out blocked);
+                return !blocked;
             }
         }
 
@@ -182,9 +182,9 @@ namespace Snakes
             }
             if (delta != Vector2.Zero)
                 controller.TargetVector = delta.normalizedCopy();
-            if (player.MoveDirection1 == Player.MoveDirection.Left && delta.X > 0)
+            if (player.FacingDirection == Player.MoveDirection.Left && delta.X > 0)
                 controller.Move = 1;
-            if (player.MoveDirection1 == Player.MoveDirection.Right && delta.X < 0)
+            if (player.FacingDirection == Player.MoveDirection.Right && delta.X < 0)
                 controller.Move = -1;            
             if (Extensions.randomFloat(SnakesGame.Random) < parameters.JumpFrequency)
                 controller.Jump = 1;          

@@ -139,7 +139,7 @@ namespace Snakes
                     // nearer a third node, the link is dropped in favour of shorter hops through
                     // that node.
                     int checkpoints = 10;
-                    bool foundNoLinks = false;
+                    bool passesNearOtherNode = false;
                     for (int i = 1; i < checkpoints; i++)
                     {
                         NavNode closestNode = findClosestNavNode(
@@ -147,11 +147,11 @@ namespace Snakes
 
                         if (closestNode != sourceNode && closestNode != link.target)
                         {
-                            foundNoLinks = true;
+                            passesNearOtherNode = true;
                         }
                     }
 
-                    if (foundNoLinks)
+                    if (passesNearOtherNode)
                     {
                         sourceNode.links.Remove(link);
                     }

@@ -50,7 +50,7 @@ namespace Snakes
             float hitTime = 0.1f;
 
             float angle = 0;
-            float root = (float)(Math.PI / 2);
+            float baseAngle = MathHelper.PiOver2;
 
             float swingProgress;
             if (attackTime < hitTime)
@@ -58,7 +58,7 @@ namespace Snakes
             else
                 swingProgress = Math.Max(0, 1.0f - (attackTime - hitTime) / (5 * hitTime));
 
-            angle = root + swingAngle(swingProgress);
+            angle = baseAngle + swingAngle(swingProgress);
 
             // The hammer moves up to one unit along the shoot direction at the peak of the swing.
             translation = (swingProgress * Owner.getShootDirection());

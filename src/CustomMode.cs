@@ -78,24 +78,24 @@ namespace Snakes
             // find winner
             if (winnerID == -1)
             {
-                int livesLeft = 0;
+                int playersWithLives = 0;
                 int winnerTmpID = -1;
                 foreach (Player p in Level.Get.Players)
                     if (lifesLeft[p.Id] != 0)
                     {
-                        livesLeft++;
+                        playersWithLives++;
                         winnerTmpID = p.Id;
                     }
 
-                if (livesLeft == 0)
+                if (playersWithLives == 0)
                     winnerID = -2;
-                if (livesLeft == 1)
+                if (playersWithLives == 1)
                 {
                     winnerID = winnerTmpID;
                 }
 
                 // Once the match is decided all controllers are locked so fighting stops.
-                if (livesLeft == 0 || livesLeft == 1)
+                if (playersWithLives == 0 || playersWithLives == 1)
                 {
                     // lock the players
                     foreach (Player p in Level.Get.Players)

@@ -367,10 +367,10 @@ namespace Snakes
             {
                 IsAffectedByGravity = false;
                 bool eventHappened;
-                Vector2 previousPosition = Polygon.movingPointCollision(colliders, PreviousPosition, Position, out eventHappened);
+                Vector2 collisionPosition = Polygon.movingPointCollision(colliders, PreviousPosition, Position, out eventHappened);
 
                 if (eventHappened)
-                    Position = previousPosition;
+                    Position = collisionPosition;
 
                 MovementVector = new Vector2(0);
             }

@@ -82,11 +82,11 @@ namespace Snakes
                 {
                     if (p != Owner && !p.IsDead)
                     {
-                        bool hit2;
+                        bool enemyHit;
                         // Each living enemy is tested only along the segment up to the wall hit,
                         // so players behind a wall are not damaged.
-                        Vector2 point = Polygon.movingPointCollision(p.Colliders, Owner.Position + getOutPosition(), shootPoint, out hit2);
-                        if (hit2)
+                        Vector2 point = Polygon.movingPointCollision(p.Colliders, Owner.Position + getOutPosition(), shootPoint, out enemyHit);
+                        if (enemyHit)
                             p.getHit(Owner.DamageAmplification * 0.025f, Vector2.Zero, point);
                     }
                 }

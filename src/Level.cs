@@ -414,7 +414,7 @@ namespace Snakes
             // during the loop does not disturb iteration. Objects added this frame are not updated
             // until the next one.
             gameObjects.CopyTo(gameObjectsCopy);
-            for (int i = gameObjects.Count, gameObjectIndex = 0; gameObjectIndex < i; gameObjectIndex++)
+            for (int count = gameObjects.Count, gameObjectIndex = 0; gameObjectIndex < count; gameObjectIndex++)
             {
                 GameObject gameObject = gameObjectsCopy[gameObjectIndex];
                 gameObject.update(time);
@@ -585,10 +585,10 @@ namespace Snakes
             {
                 // The direction comes from the translation of the LIGHT_DIRECTION_ bone,
                 // normalized.
-                ModelBone size = levelBody.getModel().Bones["LIGHT_DIRECTION_"];
+                ModelBone lightDirectionBone = levelBody.getModel().Bones["LIGHT_DIRECTION_"];
                 Vector3 light = Vector3.Transform(
                     Vector3.Zero, // source vector
-                    levelBody.AbsoluteBoneTransforms[size.Index] // matrix
+                    levelBody.AbsoluteBoneTransforms[lightDirectionBone.Index] // matrix
                 );
 
                 light.Normalize();

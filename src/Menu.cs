@@ -68,16 +68,16 @@ namespace Snakes
         /// </summary>
         public static void drawControlInfo(SpriteBatch spriteBatch, string a, string b, bool useX)
         {
-            Vector2 mt = new Vector2(64, 64);
+            Vector2 buttonSize = new Vector2(64, 64);
             Vector2 position = new Vector2(420, 450);
             Vector2 bgSize = new Vector2(450, 148);
             // Background is offset up-left so the button icons sit inside its border.
             drawBackground(spriteBatch, position - new Vector2(7, 8), bgSize, Color.White);
 
-            RenderTools.drawTexture2D(spriteBatch, useX ? xButton : aButton, position, mt, Color.White);
-            RenderTools.drawText(spriteBatch, a, position + new Vector2(mt.X, 16), 1.2f, Color.White);
-            RenderTools.drawTexture2D(spriteBatch, bButton, position + new Vector2(0, (0 + mt.Y)), mt, Color.White);
-            RenderTools.drawText(spriteBatch, b, position + new Vector2(0 + mt.X, (16 + mt.Y)), 1.2f, Color.White);
+            RenderTools.drawTexture2D(spriteBatch, useX ? xButton : aButton, position, buttonSize, Color.White);
+            RenderTools.drawText(spriteBatch, a, position + new Vector2(buttonSize.X, 16), 1.2f, Color.White);
+            RenderTools.drawTexture2D(spriteBatch, bButton, position + new Vector2(0, buttonSize.Y), buttonSize, Color.White);
+            RenderTools.drawText(spriteBatch, b, position + new Vector2(buttonSize.X, 16 + buttonSize.Y), 1.2f, Color.White);
         }
 
         public static void drawSmallBackground(SpriteBatch spriteBatch, Vector2 basePos, Vector2 size)
@@ -89,12 +89,12 @@ namespace Snakes
 
         public static void drawAContinue(SpriteBatch spriteBatch)
         {
-            Vector2 mt = new Vector2(64, 64);
+            Vector2 buttonSize = new Vector2(64, 64);
             // CommonTools.AdjustmentFloat shifts the prompt horizontally from the fixed 880 px
             // base.
             Vector2 position = new Vector2(880 + CommonTools.AdjustmentFloat, 550);
-            RenderTools.drawTexture2D(spriteBatch, aButton, position, mt, Color.White);
-            RenderTools.drawText(spriteBatch, "Continue", position + new Vector2(mt.X, 16), 1.2f, Color.White);
+            RenderTools.drawTexture2D(spriteBatch, aButton, position, buttonSize, Color.White);
+            RenderTools.drawText(spriteBatch, "Continue", position + new Vector2(buttonSize.X, 16), 1.2f, Color.White);
         }
 
         private static Texture2D victory, defeat;

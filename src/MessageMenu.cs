@@ -115,12 +115,11 @@ namespace Snakes
             spriteBatch.Begin(SpriteBlendMode.AlphaBlend);
 
 
-            Vector2 messageSize = new Vector2(300, 315);
+            Vector2 messagePosition = new Vector2(300, 315);
 
-            // messageSize serves as the text position; the 715×100 background starts 30 units left
-            // and 17 up from it.
-            Menu.drawBackground(spriteBatch, messageSize-new Vector2(30,17), new Vector2(715,100), Color.White);
-            RenderTools.drawText(spriteBatch, message, messageSize + new Vector2(0, 0), 1.2f, Color.White);
+            // The 715×100 background starts 30 units left and 17 up from the text.
+            Menu.drawBackground(spriteBatch, messagePosition-new Vector2(30,17), new Vector2(715,100), Color.White);
+            RenderTools.drawText(spriteBatch, message, messagePosition, 1.2f, Color.White);
 
             Menu.drawAContinue(spriteBatch);
 

@@ -426,7 +426,7 @@ namespace Snakes
         }
 
         MoveDirection moveDirection;
-        public MoveDirection MoveDirection1
+        public MoveDirection FacingDirection
         {
             set { moveDirection = value; }
             get { return moveDirection; }
@@ -697,16 +697,16 @@ namespace Snakes
                 // Pulls toward the hook only past ropeMinRange. The force is ropeBaseForce plus
                 // ropeLengthForce per unit of extra length; at distance 4 with the defaults, 30 is
                 // applied along the rope per second.
-                Vector2 downdir = rope.Position - position;
-                float distance = downdir.Length();
-                downdir /= distance;
+                Vector2 ropeDirection = rope.Position - position;
+                float distance = ropeDirection.Length();
+                ropeDirection /= distance;
 
                 distance = distance - ropeMinRange;
                 distance = Math.Max(distance, 0);
 
                 if (distance > 0)
                 {
-                    movementVector += downdir * (distance * ropeLengthForce + ropeBaseForce) * time;
+                    movementVector += ropeDirection * (distance * ropeLengthForce + ropeBaseForce) * time;
                 }
             }
 
@@ -1007,11 +1007,11 @@ namespace Snakes
             return newBlood;
         }
 
-        public void getHealed(float damage)
+        public void getHealed(float amount)
         {
             // Healing is a fraction of maximum life: 0.5 heals half of maxLifePoints. It never
             // goes above the maximum.
-            lifePoints += damage * maxLifePoints;
+            lifePoints += amount * maxLifePoints;
             lifePoints = Math.Min(lifePoints, maxLifePoints);
         }
 

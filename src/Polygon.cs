@@ -81,16 +81,16 @@ namespace Snakes
             short[] indices = new short[mesh.IndexBuffer.SizeInBytes / 2];
             mesh.IndexBuffer.GetData<short>(indices);
 
-            Dictionary<Vector2, object> vectorToId = new Dictionary<Vector2, object>();
+            Dictionary<Vector2, object> uniquePoints = new Dictionary<Vector2, object>();
             for (int i = 0; i < vertices.Length / 6; i++)
             {
                 Vector2 v = new Vector2(vertices[i * 6 + 0], vertices[i * 6 + 1]);
-                if (!vectorToId.ContainsKey(v))
-                    vectorToId.Add(v, null);
+                if (!uniquePoints.ContainsKey(v))
+                    uniquePoints.Add(v, null);
             }
 
 
-            List<Vector2> points = new List<Vector2>(vectorToId.Keys.ToArray());
+            List<Vector2> points = new List<Vector2>(uniquePoints.Keys.ToArray());
 
             var minVal = points[0];
             var maxVal = points[0];

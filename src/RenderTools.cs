@@ -70,30 +70,30 @@ namespace Snakes
         public static List<VertexPositionColorTexture> createQuad(Vector3 position, float size, Matrix rotationMatrix, Vector2 textureOffset, Vector2 textureSize, Color color)
         {
             vertices.Clear();
-            VertexPositionColorTexture randomVertice = new VertexPositionColorTexture();
-            randomVertice.Color = color;
+            VertexPositionColorTexture vertex = new VertexPositionColorTexture();
+            vertex.Color = color;
 
-            randomVertice.Position = position + Vector3.Transform(new Vector3(-0.5f, 0.5f, 0f), rotationMatrix) * size;
-            randomVertice.TextureCoordinate = new Vector2(0, 0) * textureSize + textureOffset;
-            vertices.Add(randomVertice);
-            randomVertice.Position = position + Vector3.Transform(new Vector3(0.5f, 0.5f, 0f), rotationMatrix) * size;
-            randomVertice.TextureCoordinate = new Vector2(1, 0) * textureSize + textureOffset;
-            vertices.Add(randomVertice);
-            randomVertice.Position = position + Vector3.Transform(new Vector3(0.5f, -0.5f, 0f), rotationMatrix) * size;
-            randomVertice.TextureCoordinate = new Vector2(1, 1) * textureSize + textureOffset;
-            vertices.Add(randomVertice);
+            vertex.Position = position + Vector3.Transform(new Vector3(-0.5f, 0.5f, 0f), rotationMatrix) * size;
+            vertex.TextureCoordinate = new Vector2(0, 0) * textureSize + textureOffset;
+            vertices.Add(vertex);
+            vertex.Position = position + Vector3.Transform(new Vector3(0.5f, 0.5f, 0f), rotationMatrix) * size;
+            vertex.TextureCoordinate = new Vector2(1, 0) * textureSize + textureOffset;
+            vertices.Add(vertex);
+            vertex.Position = position + Vector3.Transform(new Vector3(0.5f, -0.5f, 0f), rotationMatrix) * size;
+            vertex.TextureCoordinate = new Vector2(1, 1) * textureSize + textureOffset;
+            vertices.Add(vertex);
 
-            randomVertice.Position = position + Vector3.Transform(new Vector3(-0.5f, -0.5f, 0f), rotationMatrix) * size;
-            randomVertice.TextureCoordinate = new Vector2(0, 1) * textureSize + textureOffset;
-            vertices.Add(randomVertice);
+            vertex.Position = position + Vector3.Transform(new Vector3(-0.5f, -0.5f, 0f), rotationMatrix) * size;
+            vertex.TextureCoordinate = new Vector2(0, 1) * textureSize + textureOffset;
+            vertices.Add(vertex);
             // The second triangle reuses the top-left and bottom-right corners of the first
             // triangle, so the two triangles share a diagonal.
-            randomVertice.Position = position + Vector3.Transform(new Vector3(-0.5f, 0.5f, 0f), rotationMatrix) * size;
-            randomVertice.TextureCoordinate = new Vector2(0, 0) * textureSize + textureOffset;
-            vertices.Add(randomVertice);
-            randomVertice.Position = position + Vector3.Transform(new Vector3(0.5f, -0.5f, 0f), rotationMatrix) * size;
-            randomVertice.TextureCoordinate = new Vector2(1, 1) * textureSize + textureOffset;
-            vertices.Add(randomVertice);
+            vertex.Position = position + Vector3.Transform(new Vector3(-0.5f, 0.5f, 0f), rotationMatrix) * size;
+            vertex.TextureCoordinate = new Vector2(0, 0) * textureSize + textureOffset;
+            vertices.Add(vertex);
+            vertex.Position = position + Vector3.Transform(new Vector3(0.5f, -0.5f, 0f), rotationMatrix) * size;
+            vertex.TextureCoordinate = new Vector2(1, 1) * textureSize + textureOffset;
+            vertices.Add(vertex);
             return vertices;
         }
 

@@ -112,9 +112,9 @@ namespace Snakes
 
             if (IsLaunched && !IsHooked && PreviousPositionSet)
             {
-                bool valid = false;
-                Vector2 collision = Polygon.movingPointCollision(SnakesGame.Get.Level.Colliders, PreviousPosition, Position, out valid);
-                if (valid == true)
+                bool didCollide = false;
+                Vector2 collision = Polygon.movingPointCollision(SnakesGame.Get.Level.Colliders, PreviousPosition, Position, out didCollide);
+                if (didCollide)
                 {
                     // Nudges the hook 0.1 units along the flight direction, past the hit point.
                     Position = collision + MovementVector.normalizedCopy() * 0.1f;

@@ -92,7 +92,7 @@ namespace Snakes
             Vector2 result = outPosition;
             result = Vector2.Transform(result, Matrix.CreateRotationZ(Owner.WeaponAngle)) + PivotPosition;
 
-            if(Owner.MoveDirection1 == Player.MoveDirection.Left)
+            if(Owner.FacingDirection == Player.MoveDirection.Left)
                 result.X = -result.X;
 
             return result;

@@ -380,24 +380,24 @@ namespace Snakes
         /// </summary>
         private void countFPS(GameTime gameTime)
         {
-            float startTime = (float)gameTime.ElapsedGameTime.TotalSeconds;
+            float totalFrameTime = (float)gameTime.ElapsedGameTime.TotalSeconds;
 
             for (int i = 1; i < numFramesForFPS; i++)
             {
                 lastFrames[i - 1] = lastFrames[i];
                 // Sums the nine older entries before the shift loses slot 0; the current delta
                 // seeds the total, so the window is the new frame plus the previous nine.
-                startTime += lastFrames[i];
+                totalFrameTime += lastFrames[i];
             }
 
             lastFrames[numFramesForFPS - 1] = (float)gameTime.ElapsedGameTime.TotalSeconds;
 
             // Before any time has accumulated the sum is zero; treating it as one second avoids
             // dividing by zero.
-            if (startTime == 0)
-                startTime = 1;
+            if (totalFrameTime == 0)
+                totalFrameTime = 1;
 
-            fps = (float)numFramesForFPS / startTime;
+            fps = (float)numFramesForFPS / totalFrameTime;
         }
 
         public float GameStartedTime

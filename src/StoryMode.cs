@@ -594,13 +594,13 @@ namespace Snakes
             // later replaces each placeholder brain.
             for (int i = 1; i < TotalPlayers; i++)
             {
-                Player p2 = new Player();
-                p2.IsDead = true;
-                game.addPlayer(p2);
-                p2.HasViewport = false;
-                AIController controller = new AIController();
-                p2.Controller = controller;
-                new AIBrain(controller, p2, player);
+                Player p = new Player();
+                p.IsDead = true;
+                game.addPlayer(p);
+                p.HasViewport = false;
+                AIController bot = new AIController();
+                p.Controller = bot;
+                new AIBrain(bot, p, player);
             }
 
             SnakesGame.Get.setCurrentMenu(null);

@@ -107,14 +107,14 @@ namespace Snakes
         /// </summary>
         void createEnemy(int id, int weaponID)
         {
-            Player player = Level.Get.Players[id];
-            player.Id = id;
-            player.weapons.Clear();
-            player.respawn();
-            player.addWeapon(Weapon.createWeaponById(weaponID));
+            Player enemy = Level.Get.Players[id];
+            enemy.Id = id;
+            enemy.weapons.Clear();
+            enemy.respawn();
+            enemy.addWeapon(Weapon.createWeaponById(weaponID));
             AIController c = new AIController();
-            player.Controller = c;
-            AIBrain brain = new AIBrain(c, player, null);
+            enemy.Controller = c;
+            AIBrain brain = new AIBrain(c, enemy, null);
             brain.parameters.OpponentPositionDelay = 4;
             // Weapon ids 4 and 8 get a larger opponent position delay than others.
             if (weaponID == 4 || weaponID == 8)
@@ -122,10 +122,10 @@ namespace Snakes
                 brain.parameters.OpponentPositionDelay = 10;
             }
             brain.parameters.JumpFrequency = 0.1f;
-            player.MaxLifePoints = 2;
-            player.setColor(0);
+            enemy.MaxLifePoints = 2;
+            enemy.setColor(0);
 
-            player.respawn();
+            enemy.respawn();
         }
 
         int totalWaves;
@@ -215,31 +215,31 @@ namespace Snakes
                 {
 
                     PlayerSetupWindow window = PlayersSetupMenu.Get.Windows[x];
-                    Player play = new Player();
+                    Player human = new Player();
                     // Ids come from the current player count, so the humans take the first slots
                     // in order.
-                    play.Id = SnakesGame.Get.PlayersCount;
-                    play.Controller = window.ActiveController;
-                    play.DoRespawn = true;
-                    play.setColor(window.CurrentHue);
-                    play.Controller.Locked = true;
+                    human.Id = SnakesGame.Get.PlayersCount;
+                    human.Controller = window.ActiveController;
+                    human.DoRespawn = true;
+                    human.setColor(window.CurrentHue);
+                    human.Controller.Locked = true;
                     foreach (int weaponId in window.PrimaryWeapons.Concat(window.SecondaryWeapons.Concat(window.MeleeWeapons)))
                     {
-                        play.addWeapon(Weapon.createWeaponById(weaponId));
+                        human.addWeapon(Weapon.createWeaponById(weaponId));
                     }
                     foreach (Player.Perk perk in window.Perks)
                     {
-                        play.enablePerk(perk);
+                        human.enablePerk(perk);
                     }
 
-                    play.applyPerks();
-                    game.addPlayer(play);
+                    human.applyPerks();
+                    game.addPlayer(human);
                     // Max life is multiplied after applyPerks and addPlayer, so the ×5 also
                     // applies to perk changes, before respawn fills it.
-                    play.MaxLifePoints *= 5;
-                    play.respawn();
-                    play.HasViewport = true;
-                    play.DoRespawn = false;
+                    human.MaxLifePoints *= 5;
+                    human.respawn();
+                    human.HasViewport = true;
+                    human.DoRespawn = false;
                 }
             }
 

@@ -110,12 +110,12 @@ namespace Snakes
             {
                 // Random offset around the player, scaled by 5.
                 currentItem.Position = player.Position + SnakesGame.Random.randomHalfVector2()*5f;
-                bool valid;
-                Polygon.movingPointCollision(Level.Get.Colliders, player.Position, currentItem.Position, out valid);
+                bool blocked;
+                Polygon.movingPointCollision(Level.Get.Colliders, player.Position, currentItem.Position, out blocked);
                 i++;
                 // After 1000 attempts the side and line-of-sight tests are dropped and only the
                 // level-body test still applies.
-                if (Level.Get.collideWithLevelBody(currentItem.Colliders).Count <= 0 && !(currentItem.Position.X-player.Position.X<1f && i<1000) && (!valid || i>=1000))
+                if (Level.Get.collideWithLevelBody(currentItem.Colliders).Count <= 0 && !(currentItem.Position.X-player.Position.X<1f && i<1000) && (!blocked || i>=1000))
                 {
                     break;
                 }

@@ -284,7 +284,7 @@ namespace Snakes.Tests
             shooter.addWeapon(new Shotgun());
             // falling at the left, firing across the arena: the first volley is still in flight at the third
             shooter.Position = new Vector2(2, 15);
-            shooter.MoveDirection1 = Player.MoveDirection.Right;
+            shooter.FacingDirection = Player.MoveDirection.Right;
             player(1).Position = new Vector2(38, 1.6f);
             game.run(10);
 
@@ -328,7 +328,7 @@ namespace Snakes.Tests
                 shooter.addWeapon(Weapon.createWeaponById(id));
                 float distance = Weapon.getDescriptionById(id).type == Weapon.Type.Melee ? 1 : 2.5f;
                 shooter.Position = new Vector2(20, 1.6f);
-                victim.Position = new Vector2(shooter.MoveDirection1 == Player.MoveDirection.Left ? 20 - distance : 20 + distance, 1.6f);
+                victim.Position = new Vector2(shooter.FacingDirection == Player.MoveDirection.Left ? 20 - distance : 20 + distance, 1.6f);
                 game.run(20);
                 for (int i = 0; i < 240 && victim.HealthBarValue == 1; i++)
                 {
