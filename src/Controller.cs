@@ -279,14 +279,14 @@ namespace Snakes
                     }
                     else
                     {
-                        Target = (float)Math.Sign(gamePadState.ThumbSticks.Left.Y) * (0.2f + (Math.Abs(gamePadState.ThumbSticks.Left.Y) - 0.8f) / 0.2f * 0.8f);
+                        Target = Math.Sign(gamePadState.ThumbSticks.Left.Y) * (0.2f + (Math.Abs(gamePadState.ThumbSticks.Left.Y) - 0.8f) / 0.2f * 0.8f);
                     }
                 }
                 else
                 {
                     // Diagonal stick: cubic response, Y cubed divided by 0.125, so 0.5 reaches
                     // full aim and 0.25 gives 0.125; clamped to -1 to 1.
-                    Target = (float)Math.Max(-1, Math.Min(1, gamePadState.ThumbSticks.Left.Y * gamePadState.ThumbSticks.Left.Y * gamePadState.ThumbSticks.Left.Y / 0.125f));
+                    Target = Math.Max(-1, Math.Min(1, gamePadState.ThumbSticks.Left.Y * gamePadState.ThumbSticks.Left.Y * gamePadState.ThumbSticks.Left.Y / 0.125f));
                 }
 
             }

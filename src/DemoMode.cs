@@ -129,7 +129,7 @@ namespace Snakes
             b1.parameters.OpponentPositionDelay = 1;
 
             Level.Get.Players[1].Controller = new AIController();
-            AIBrain b2 = new AIBrain((AIController)players[1].Controller, players[1], players[0]);
+            new AIBrain((AIController)players[1].Controller, players[1], players[0]);
 
             // Only player 1 has its viewport turned off, and the game UI is hidden during the
             // demo.

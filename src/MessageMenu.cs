@@ -88,9 +88,7 @@ namespace Snakes
 
             // Controller must be assigned before the menu is updated.
             controller.update(time);
-            bool accept = false;
-            accept = controller.Accept;
-            bool back = controller.Back;
+            bool accept = controller.Accept;
 
             if (accept)
             {

@@ -150,7 +150,7 @@ namespace Snakes
 
                         VertexPositionColorTexture vertex = swingVertices[vertexIndex];
                         int adjustmentForProperSmoothing = step + (vertexIndexTick == 1 ? 1 : 0);
-                        vertex.Position += -difference * (1.0f * (float)adjustmentForProperSmoothing / (float)updateSteps);
+                        vertex.Position += -difference * ((float)adjustmentForProperSmoothing / updateSteps);
                         // A full shift is not written, which leaves the oldest edge where it was.
                         if (adjustmentForProperSmoothing < updateSteps)
                             swingVertices[vertexIndex] = vertex;

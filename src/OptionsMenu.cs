@@ -90,13 +90,7 @@ namespace Snakes
                 }
             }
 
-            bool accept = false;
-            bool back = false;
-
-            accept = MenuControlAccess.Accept;
-            back = MenuControlAccess.Back;
-
-            if (back)
+            if (MenuControlAccess.Back)
             {
                 SnakesGame.Get.setCurrentMenu(CameFrom);
                 Autosaver.SaveNeeded = true;

@@ -476,8 +476,7 @@ namespace Snakes
             {
                 if (Controller.Move < 0)
                 {
-                    Vector2 tv = Controller.TargetVector;
-                    if (!(tv.Length() > 0.2f && Controller.TargetVector.X > 0))
+                    if (!(Controller.TargetVector.Length() > 0.2f && Controller.TargetVector.X > 0))
                     {
                         moveDirection = MoveDirection.Left;
 
@@ -1075,8 +1074,7 @@ namespace Snakes
                 weapons[currentWeapon].setActive();
             SoundManager.Get.playSingleSound(deathSound, 1.0f);
 
-            int tmp = 30;
-            for (int i = 0; i < tmp; ++i)
+            for (int i = 0; i < 30; ++i)
             {
                 Blood blood = createBlood();
                 blood.Position = Position + Extensions.randomVector2(SnakesGame.Random) * 0.3f;

@@ -113,7 +113,7 @@ namespace Snakes
 			perks [0] = (Player.Perk)SnakesGame.Random.Next (7);
 			do {
 				perks [1] = (Player.Perk)SnakesGame.Random.Next (7);
-			} while((int)perks [0] == (int)perks [1]);
+			} while(perks [0] == perks [1]);
 
 			// Rows in menu order: 0 color, 1-3 primaries, 4-5 secondaries, 6 melee, 7-8 perks;
 			// update maps activeItem onto these indices.

@@ -25,8 +25,7 @@ namespace Snakes
             lifeTime += time;
             // Power falls linearly from 1 to 0 across the duration; a zero duration makes the
             // division give infinity or NaN.
-            float newPower = Math.Max(0, 1f - lifeTime / duration);
-            power = newPower;
+            power = Math.Max(0, 1f - lifeTime / duration);
 
             if (isOneFrame)
             {

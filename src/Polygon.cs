@@ -260,9 +260,8 @@ namespace Snakes
             }
 
 
-            Vector2 MTV;
             float minDepth = 0;
-            MTV = new Vector2(0);
+            Vector2 MTV = new Vector2(0);
             for (int i = 0; i < edgesPerpendiculars.Count; i++)
             {
                 Vector2 normal = new Vector2(edgesPerpendiculars[i].X, edgesPerpendiculars[i].Y);

@@ -101,9 +101,8 @@ namespace Snakes
 
             foreach (double value in results.Values)
             {
-                double subValue = (double)value;
                 // Ticks to ms: ticks * 1000 / Frequency, e.g. 20,000 ticks at 10 MHz is 2 ms.
-                totalFrameTimeMs += subValue * 1000 / Stopwatch.Frequency;
+                totalFrameTimeMs += value * 1000 / Stopwatch.Frequency;
             }
 
             return totalFrameTimeMs;
@@ -129,8 +128,7 @@ namespace Snakes
             foreach (KeyValuePair<double, string> pair in resultsList)
             {
                 string name = pair.Value;
-                double subValue = (double)results[name];
-                double subValueMs = subValue * 1000 / Stopwatch.Frequency;
+                double subValueMs = results[name] * 1000 / Stopwatch.Frequency;
 
                 // Sections under 0.5 ms are left out of both the listing and the printed total.
                 if (subValueMs < 0.5)

@@ -219,9 +219,8 @@ namespace Snakes
 
         public static Rectangle getSafeArea()
         {
-            Rectangle titleSafeArea;
             Viewport viewport = SnakesGame.Get.GraphicsDevice.Viewport;
-            titleSafeArea = viewport.TitleSafeArea;
+            Rectangle titleSafeArea = viewport.TitleSafeArea;
             // Off the Xbox, the area is shrunk by 128×72 px on each side; e.g. 1280×720 gives
             // 1024×576 at (128,72).
             if (!SnakesGame.IsXbox)

@@ -125,7 +125,7 @@ namespace Snakes
             // Points the rope from the player toward its end and stretches the ROPE bone to their
             // distance.
             Transform = Matrix.CreateRotationZ(CommonTools.angleFrom(Position - player.Position));
-            bonesRotations[model.Bones["ROPE"].Index] = Matrix.CreateScale(new Vector3((float)(this.Position - player.Position).Length(), 1, 1));
+            bonesRotations[model.Bones["ROPE"].Index] = Matrix.CreateScale(new Vector3((Position - player.Position).Length(), 1, 1));
         }
 
         /// <summary>

@@ -187,8 +187,7 @@ namespace Snakes
             }
 
             //zmena pozice vystupniho bodu zbrane kvuli otoceni zbrane
-            Vector2 tmpOutPosition = getOutPosition();
-            bullet.Position = tmpOutPosition + Owner.Position;
+            bullet.Position = getOutPosition() + Owner.Position;
             // The position must be set before shoot, because shoot registers the bullet with the
             // level and derives its movement from the owner.
             bullet.shoot(Owner); //nastavi hybovy vektor
@@ -520,8 +519,7 @@ namespace Snakes
                             // Without moving-point collision, a thin triangle along the last step
                             // sweeps the path. It is added only for the two checks and then
                             // removed.
-                            Polygon tempPoly;
-                            tempPoly = new Polygon();
+                            Polygon tempPoly = new Polygon();
                             tempPoly.numPoints = 3;
                             tempPoly.setPoint(0, new Vector2(0, 0));
                             tempPoly.setPoint(1, PreviousPosition - Position);
@@ -589,8 +587,7 @@ namespace Snakes
                 if (MovementVector.Length() < speed * 0.5f)
                     MovementVector *= (speed * 0.5f) / MovementVector.Length();
 
-                Level level = SnakesGame.Get.Level;
-                level.addGameObject(this);
+                SnakesGame.Get.Level.addGameObject(this);
             }
 
             public override void onLevelCollision(List<Vector2> collisionResults)

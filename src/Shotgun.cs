@@ -81,10 +81,9 @@ namespace Snakes
                     }
 
                     //init bullet
-                    Microsoft.Xna.Framework.Vector2 outPosition = getOutPosition();
                     // getOutPosition is relative to the owner, so the owner's position is added to
                     // get the world muzzle point.
-                    bullet.Position = outPosition + Owner.Position;                    
+                    bullet.Position = getOutPosition() + Owner.Position;                    
                     bullet.shoot(Owner);
                     //reduce speed
                     bullet.MovementVector *= Extensions.randomFloat(SnakesGame.Random) * 0.3f + 0.7f;

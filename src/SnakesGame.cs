@@ -397,7 +397,7 @@ namespace Snakes
             if (totalFrameTime == 0)
                 totalFrameTime = 1;
 
-            fps = (float)numFramesForFPS / totalFrameTime;
+            fps = numFramesForFPS / totalFrameTime;
         }
 
         public float GameStartedTime

@@ -39,11 +39,8 @@ namespace Snakes
             base.update(time);
 
             controller.update(time);
-            bool accept = false;
-            bool back = false;
-
-            accept = controller.Accept;
-            back = controller.Back;
+            bool accept = controller.Accept;
+            bool back = controller.Back;
 
             timeEnabled += time;
 

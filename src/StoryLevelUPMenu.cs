@@ -40,8 +40,7 @@ namespace Snakes
             base.update(time);
 
             controller.update(time);
-            bool acceptPressed = false;
-            acceptPressed = controller.Accept;
+            bool acceptPressed = controller.Accept;
             bool backPressed = controller.Back;
             // StepY is subtracted, so a positive step moves up the list.
             activePosition -= controller.StepY;

@@ -262,8 +262,7 @@ namespace Snakes
         /// </summary>
         private void createEnemy(int id, int weaponID, int skillLevel)
         {
-            Player enemy;
-            enemy = Level.Get.Players[id];
+            Player enemy = Level.Get.Players[id];
 
             enemy.Id = id;
 

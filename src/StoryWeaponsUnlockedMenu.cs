@@ -59,9 +59,7 @@ namespace Snakes
             base.update(time);
 
             controller.update(time);
-            bool accept = false;
-            accept = controller.Accept;
-            bool back = controller.Back;
+            bool accept = controller.Accept;
 
             // At ActiveLevel 4 the menu moves on at once, and draw shows nothing there either.
             if (accept || StoryMode.Get.ActiveLevel==4)

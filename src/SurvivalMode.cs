@@ -261,7 +261,7 @@ namespace Snakes
                 p.HasViewport = false;                
                 AIController controller = new AIController();
                 p.Controller = controller;
-                AIBrain brain = new AIBrain(controller, p, player);
+                new AIBrain(controller, p, player);
 
             }
             SnakesGame.Get.setCurrentMenu(null);

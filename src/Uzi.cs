@@ -45,8 +45,7 @@ namespace Snakes
 
         public override ShootingWeapon.Bullet createBullet()
         {
-            UziBullet result = new UziBullet();
-            return result;
+            return new UziBullet();
         }
 
         class UziBullet : ShootingWeapon.Bullet
