@@ -26,7 +26,7 @@ namespace Snakes
         public DifficultyChoiceMenu()
         {
             // Matches the base layout start used by ChoiceMenu.
-            currentYPos = 150;
+            currentYPos = baseYPos;
             addOption(
                   "Beginner"
                 , "You should start with this difficulty if you have never played this game before.");

@@ -74,7 +74,7 @@ namespace Snakes
         private GameObject[] gameObjectsCopy = new GameObject[1];
 
         // lights for the objects
-        PointLight[] lights = new PointLight[ 8 ];
+        PointLight[] lights = new PointLight[DrawableObject.MaxPointLights];
 
         // level body
         private GameObject levelBody;

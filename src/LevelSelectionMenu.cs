@@ -23,7 +23,7 @@ namespace Snakes
         /// Index order must match levelsNames and the five load calls below; the draw loop and
         /// clamp assume exactly 5 entries.
         /// </summary>
-        static Texture2D[] levelImages = new Texture2D[5];
+        static Texture2D[] levelImages = new Texture2D[SnakesGame.NumLevels];
         List<string> levelsNames = new List<string>();
 
         bool isStoryMode;
@@ -80,7 +80,7 @@ namespace Snakes
                 activeLevel = 0;
                 // Custom mode treats every level as unlocked; only the full-game check limits the
                 // choice.
-                unlockedLevels = 5;
+                unlockedLevels = SnakesGame.NumLevels;
             }
         }
 
@@ -123,7 +123,7 @@ namespace Snakes
             if(activeLevel < 0) activeLevel = 0;
             // Clamp to 0..4 so levelImages and levelsNames are never indexed out of range when
             // stepping past either end.
-            if(activeLevel >= 5) activeLevel = 4;
+            if(activeLevel >= SnakesGame.NumLevels) activeLevel = 4;
 
             // check unlocked
             showBuyFullGame = activeLevel >= 2 && !SnakesGame.Get.IsFullGameUnlocked;
@@ -226,7 +226,7 @@ namespace Snakes
             float x = topLeft.X;
             // Thumbnails are 150x100 spaced 40 px apart starting at x=168; the selected one grows
             // by 20 px on every side, e.g. 190x140 drawn 20 px up and left.
-            for(int i = 0; i < 5; i++)
+            for(int i = 0; i < SnakesGame.NumLevels; i++)
             {
                 bool isActive = i == activeLevel;
 

@@ -115,13 +115,13 @@ namespace Snakes
             {
                 RenderTools.drawTexture2D(spriteBatch, defeat,
                                           position,
-                                          new Vector2(256, 64), Color.White);
+                                          MessageBoxSize, Color.White);
             }
             else
             {
                 RenderTools.drawTexture2D(spriteBatch, victory,
                                           position,
-                                          new Vector2(256, 64), Color.White);
+                                          MessageBoxSize, Color.White);
             }
         }
 

@@ -26,7 +26,7 @@ namespace Snakes
         public NewGameMenu()
             : base()
         {
-            this.currentYPos = 150;
+            currentYPos = baseYPos;
 
             addOption("New game", "Start new game. This will erase your previous progress.");
             addOption("Continue", "Continue previous game.");

@@ -21,7 +21,7 @@ namespace Snakes
         public PauseMenu()
             : base()
         {
-            currentYPos = 150;
+            currentYPos = baseYPos;
             addOption("Resume game", "Continue current game.");
             addOption("How to play", "Display game controls and items information.");
             addOption("Options", "Set up music, sound and vibration settings.");

@@ -21,7 +21,7 @@ namespace Snakes
         public List<Weapon> weapons = new List<Weapon>();
 
         // atributy postavicky - chodenie, skakanie, hp a podobne
-        float gravity = 11.7f;
+        float gravity = GameParameters.Gravity;
         float maxGroundSpeed = 3.86f;
         float maxAirSpeed = 4.6f;
         float maxForcedSpeed = 50.0f; // v pripade nejaky sil - napr. vybuch rakety, nebude sa to vlacharat viac jak touto rychlostou
@@ -567,7 +567,7 @@ namespace Snakes
         {
             float angle = weaponAngle + (Extensions.randomFloat(SnakesGame.Random) - 0.5f) * (affectedByAccuracy ? getCurrentWeaponAccuracy() : 0);
             return new Vector2(
-                ((int)moveDirection == 0 ? -1 : 1) * (float)Math.Cos(angle),
+                (moveDirection == MoveDirection.Left ? -1 : 1) * (float)Math.Cos(angle),
                 (float)Math.Sin(angle));
         }
 
@@ -577,7 +577,7 @@ namespace Snakes
         /// </summary>
         public float getShootAngle()
         {
-            if ((int)moveDirection != 0)
+            if (moveDirection != MoveDirection.Left)
                 return weaponAngle;
             if (weaponAngle >= 0)
                 return MathHelper.Pi - weaponAngle;

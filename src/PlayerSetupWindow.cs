@@ -110,9 +110,9 @@ namespace Snakes
 			currentHue = SnakesGame.Random.randomFloat ();
 			randomizeWeapons ();
 
-			perks [0] = (Player.Perk)SnakesGame.Random.Next (7);
+			perks [0] = (Player.Perk)SnakesGame.Random.Next ((int)Player.Perk.NumEnabledPerks);
 			do {
-				perks [1] = (Player.Perk)SnakesGame.Random.Next (7);
+				perks [1] = (Player.Perk)SnakesGame.Random.Next ((int)Player.Perk.NumEnabledPerks);
 			} while(perks [0] == perks [1]);
 
 			// Rows in menu order: 0 color, 1-3 primaries, 4-5 secondaries, 6 melee, 7-8 perks;
@@ -217,9 +217,8 @@ namespace Snakes
 				}
 
 				if (activeItem >= 1 && activeItem <= 6 && !IsReady) {
-					// Rows 1-3 give type 0, 4-5 give type 1 and 6 gives type 2; this assumes the
-					// Weapon.Type values run Primary, Secondary, Melee in that order.
-					Weapon.Type type =  (Weapon.Type)(activeItem < 4 ? 0 : activeItem < 6 ? 1 : 2);
+					// Rows 1-3 give Primary, 4-5 Secondary and 6 Melee.
+					Weapon.Type type = activeItem < 4 ? Weapon.Type.Primary : activeItem < 6 ? Weapon.Type.Secondary : Weapon.Type.Melee;
 					int[] weapons = type == Weapon.Type.Primary ? primaryWeapons :
 						type == Weapon.Type.Secondary ? secondaryWeapons : meleeWeapons;
 					int pos = type == Weapon.Type.Primary ? activeItem - 1 :
@@ -230,7 +229,7 @@ namespace Snakes
 				if (activeItem >= 7 && activeItem <= 8 && !IsReady) {
 					// Perks wrap through the seven values, so stepping right from 6 goes back to
 					// 0.
-					perks [activeItem - 7] = (Player.Perk)CommonTools.positiveMod ((int)perks [activeItem - 7] + ActiveController.StepX, 7);
+					perks [activeItem - 7] = (Player.Perk)CommonTools.positiveMod ((int)perks [activeItem - 7] + ActiveController.StepX, (int)Player.Perk.NumEnabledPerks);
 				}
 
 				// Overwritten below; until then it only holds a placeholder value.

@@ -19,7 +19,7 @@ namespace Snakes
         /// <summary>
         /// Pulls the rope end down while it is not hooked.
         /// </summary>
-        private float gravity = 11.7f;
+        private float gravity = GameParameters.Gravity;
 
         /// <summary>
         /// Initialize new rope.

@@ -933,11 +933,10 @@ namespace Snakes
                 if (p.HasViewport)
                 {
                     Viewport viewport = screenViewport;
-                    // Splits the width evenly with a 10-pixel gap, reusing numFramesForFPS as the
-                    // gap width: 1280 wide with two views gives (1280 - 10) / 2 = 635 each, the
-                    // second starting at x = 645.
-                    viewport.Width = (viewport.Width - numFramesForFPS * (Level.NumDisplayedViewports - 1)) / Level.NumDisplayedViewports;
-                    viewport.X = viewport.X + playerDrawnIndex * (viewport.Width + numFramesForFPS);
+                    // Splits the width evenly with a 10-pixel gap: 1280 wide with two views gives
+                    // (1280 - 10) / 2 = 635 each, the second starting at x = 645.
+                    viewport.Width = (viewport.Width - 10 * (Level.NumDisplayedViewports - 1)) / Level.NumDisplayedViewports;
+                    viewport.X = viewport.X + playerDrawnIndex * (viewport.Width + 10);
 
                     playersViewports[playerIndex] = viewport;
 

@@ -217,10 +217,10 @@ namespace Snakes
             playerWeapons.Clear();
 
             // Starting weapon ids, passed later to Weapon.createWeaponById.
-            playerWeapons.Add(10);
-            playerWeapons.Add(12);
-            playerWeapons.Add(13);
-            playerWeapons.Add(19);
+            playerWeapons.Add(Weapon.Crossbow);
+            playerWeapons.Add(Weapon.Shuriken);
+            playerWeapons.Add(Weapon.ThrowingKnife);
+            playerWeapons.Add(Weapon.Sword);
 
             playerPerks.Clear();
             StoryPlayerSetupMenu.Get.FirstTimeOpen = true;
@@ -298,7 +298,7 @@ namespace Snakes
             {
 
                 clever.parameters.OpponentPositionDelay = 4;
-                if (weaponID == 4 || weaponID == 8) //katana and knife
+                if (weaponID == Weapon.Laser || weaponID == Weapon.SniperRifle)
                 {
                     clever.parameters.OpponentPositionDelay = 10;
                 }
@@ -340,24 +340,24 @@ namespace Snakes
             {
                 if (currentWave == 1)
                 {
-                    createEnemy(1, 17, 0);
+                    createEnemy(1, Weapon.Knife, 0);
                 }
                 if (currentWave == 2)
                 {
-                    createEnemy(1, 17, 0);
-                    createEnemy(2, 11, 0);
+                    createEnemy(1, Weapon.Knife, 0);
+                    createEnemy(2, Weapon.Pistol, 0);
                 }
                 if (currentWave == 3)
                 {
-                    createEnemy(1, 17, 0);
-                    createEnemy(2, 11, 0);
-                    createEnemy(3, 14, 0);
+                    createEnemy(1, Weapon.Knife, 0);
+                    createEnemy(2, Weapon.Pistol, 0);
+                    createEnemy(3, Weapon.Uzi, 0);
                 }
                 if (currentWave == 4)
                 {
-                    createEnemy(1, 7, 0);
-                    createEnemy(2, 3, 1);
-                    createEnemy(3, 2, 1);
+                    createEnemy(1, Weapon.Shotgun, 0);
+                    createEnemy(2, Weapon.Flamethrower, 1);
+                    createEnemy(3, Weapon.Dynamite, 1);
                 }
             }
 
@@ -365,122 +365,122 @@ namespace Snakes
             {
                 if (currentWave == 1)
                 {
-                    createEnemy(1, 11, 0);
-                    createEnemy(2, 14, 0);
+                    createEnemy(1, Weapon.Pistol, 0);
+                    createEnemy(2, Weapon.Uzi, 0);
                 }
                 if (currentWave == 2)
                 {
-                    createEnemy(1, 7, 0);
-                    createEnemy(2, 11, 0);
+                    createEnemy(1, Weapon.Shotgun, 0);
+                    createEnemy(2, Weapon.Pistol, 0);
                 }
                 if (currentWave == 3)
                 {
-                    createEnemy(1, 7, 0);
-                    createEnemy(2, 1, 1);
-                    createEnemy(3, 3, 0);
+                    createEnemy(1, Weapon.Shotgun, 0);
+                    createEnemy(2, Weapon.ClusterGrenade, 1);
+                    createEnemy(3, Weapon.Flamethrower, 0);
                 }
                 if (currentWave == 4)
                 {
-                    createEnemy(1, 15, 1);
-                    createEnemy(2, 1, 1);
-                    createEnemy(3, 8, 1);
+                    createEnemy(1, Weapon.Battlehammer, 1);
+                    createEnemy(2, Weapon.ClusterGrenade, 1);
+                    createEnemy(3, Weapon.SniperRifle, 1);
                 }
             }
             if (activeLevel == 2)
             {
                 if (currentWave == 1)
                 {
-                    createEnemy(1, 7, 0);
-                    createEnemy(2, 12, 0);
+                    createEnemy(1, Weapon.Shotgun, 0);
+                    createEnemy(2, Weapon.Shuriken, 0);
                 }
                 if (currentWave == 2)
                 {
-                    createEnemy(1, 7, 0);
-                    createEnemy(2, 12, 1);
-                    createEnemy(3, 10, 1);
+                    createEnemy(1, Weapon.Shotgun, 0);
+                    createEnemy(2, Weapon.Shuriken, 1);
+                    createEnemy(3, Weapon.Crossbow, 1);
                 }
                 if (currentWave == 3)
                 {
-                    createEnemy(1, 7, 0);
-                    createEnemy(2, 5, 0);
-                    createEnemy(3, 10, 1);
+                    createEnemy(1, Weapon.Shotgun, 0);
+                    createEnemy(2, Weapon.Minigun, 0);
+                    createEnemy(3, Weapon.Crossbow, 1);
                 }
                 if (currentWave == 4)
                 {
-                    createEnemy(1, 6, 1);
-                    createEnemy(2, 16, 1);
-                    createEnemy(3, 8, 1);
+                    createEnemy(1, Weapon.RocketLauncher, 1);
+                    createEnemy(2, Weapon.Katana, 1);
+                    createEnemy(3, Weapon.SniperRifle, 1);
                 }
             }
             if (activeLevel == 3)
             {
                 if (currentWave == 1)
                 {
-                    createEnemy(1, 11, 0);
-                    createEnemy(2, 3, 0);
-                    createEnemy(3, 14, 0);
+                    createEnemy(1, Weapon.Pistol, 0);
+                    createEnemy(2, Weapon.Flamethrower, 0);
+                    createEnemy(3, Weapon.Uzi, 0);
                 }
                 if (currentWave == 2)
                 {
-                    createEnemy(1, 13, 0);
-                    createEnemy(2, 6, 0);
-                    createEnemy(3, 2, 1);
+                    createEnemy(1, Weapon.ThrowingKnife, 0);
+                    createEnemy(2, Weapon.RocketLauncher, 0);
+                    createEnemy(3, Weapon.Dynamite, 1);
                 }
                 if (currentWave == 3)
                 {
-                    createEnemy(1, 7, 0);
-                    createEnemy(2, 5, 0);
-                    createEnemy(3, 15, 1);
+                    createEnemy(1, Weapon.Shotgun, 0);
+                    createEnemy(2, Weapon.Minigun, 0);
+                    createEnemy(3, Weapon.Battlehammer, 1);
                 }
                 if (currentWave == 4)
                 {
-                    createEnemy(1, 6, 1);
-                    createEnemy(2, 15, 0);
-                    createEnemy(3, 8, 0);
-                    createEnemy(4, 14, 0);
+                    createEnemy(1, Weapon.RocketLauncher, 1);
+                    createEnemy(2, Weapon.Battlehammer, 0);
+                    createEnemy(3, Weapon.SniperRifle, 0);
+                    createEnemy(4, Weapon.Uzi, 0);
                 }
                 if (currentWave == 5)
                 {
-                    createEnemy(1, 4, 0);
-                    createEnemy(2, 9, 1);
-                    createEnemy(3, 8, 1);
-                    createEnemy(4, 18, 1);
+                    createEnemy(1, Weapon.Laser, 0);
+                    createEnemy(2, Weapon.TeslaCoil, 1);
+                    createEnemy(3, Weapon.SniperRifle, 1);
+                    createEnemy(4, Weapon.Spear, 1);
                 }
             }
             if (activeLevel == 4)
             {
                 if (currentWave == 1)
                 {
-                    createEnemy(1, 11, 0);
-                    createEnemy(2, 3, 0);
-                    createEnemy(3, 14, 0);
+                    createEnemy(1, Weapon.Pistol, 0);
+                    createEnemy(2, Weapon.Flamethrower, 0);
+                    createEnemy(3, Weapon.Uzi, 0);
                 }
                 if (currentWave == 2)
                 {
-                    createEnemy(1, 13, 0);
-                    createEnemy(2, 6, 0);
-                    createEnemy(3, 2, 1);
+                    createEnemy(1, Weapon.ThrowingKnife, 0);
+                    createEnemy(2, Weapon.RocketLauncher, 0);
+                    createEnemy(3, Weapon.Dynamite, 1);
                 }
                 if (currentWave == 3)
                 {
-                    createEnemy(1, 7, 0);
-                    createEnemy(2, 5, 0);
-                    createEnemy(3, 15, 1);
-                    createEnemy(4, 1, 1);
+                    createEnemy(1, Weapon.Shotgun, 0);
+                    createEnemy(2, Weapon.Minigun, 0);
+                    createEnemy(3, Weapon.Battlehammer, 1);
+                    createEnemy(4, Weapon.ClusterGrenade, 1);
                 }
                 if (currentWave == 4)
                 {
-                    createEnemy(1, 6, 0);
-                    createEnemy(2, 15, 1);
-                    createEnemy(3, 8, 1);
-                    createEnemy(4, 4, 0);
+                    createEnemy(1, Weapon.RocketLauncher, 0);
+                    createEnemy(2, Weapon.Battlehammer, 1);
+                    createEnemy(3, Weapon.SniperRifle, 1);
+                    createEnemy(4, Weapon.Laser, 0);
                 }
                 if (currentWave == 5)
                 {
-                    createEnemy(1, 4, 1);
-                    addEnemyWeapon(1, 8); // katana
-                    addEnemyWeapon(1, 6); //minigun
-                    addEnemyWeapon(1, 3); //pistol
+                    createEnemy(1, Weapon.Laser, 1);
+                    addEnemyWeapon(1, Weapon.SniperRifle);
+                    addEnemyWeapon(1, Weapon.RocketLauncher);
+                    addEnemyWeapon(1, Weapon.Flamethrower);
                     // This multiplies whatever createEnemy left. On Insane, skill 1 becomes 2, so
                     // max life is 2 × 3 = 6.
                     Level.Get.Players[1].MaxLifePoints *= 3;

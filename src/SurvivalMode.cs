@@ -116,8 +116,8 @@ namespace Snakes
             enemy.Controller = c;
             AIBrain brain = new AIBrain(c, enemy, null);
             brain.parameters.OpponentPositionDelay = 4;
-            // Weapon ids 4 and 8 get a larger opponent position delay than others.
-            if (weaponID == 4 || weaponID == 8)
+            // The laser and the sniper rifle get a larger opponent position delay than others.
+            if (weaponID == Weapon.Laser || weaponID == Weapon.SniperRifle)
             {
                 brain.parameters.OpponentPositionDelay = 10;
             }
