@@ -186,7 +186,7 @@ namespace Snakes
                 controller.Move = 1;
             if (player.FacingDirection == Player.MoveDirection.Right && delta.X < 0)
                 controller.Move = -1;            
-            if (Extensions.randomFloat(SnakesGame.Random) < parameters.JumpFrequency)
+            if (SnakesGame.Random.randomFloat() < parameters.JumpFrequency)
                 controller.Jump = 1;          
         }
 
@@ -214,9 +214,9 @@ namespace Snakes
 
             // About a 0.5% chance per frame to switch weapons; demo mode always steps forward,
             // otherwise the +0.2 bias favours the next weapon.
-            if (Extensions.randomFloat(SnakesGame.Random) < 0.005f)
+            if (SnakesGame.Random.randomFloat() < 0.005f)
             {
-                controller.ChangeWeapon = SnakesGame.Get.CurrentMode is DemoMode ? 1 : Math.Sign(Extensions.randomHalfFloat(SnakesGame.Random) + 0.2f);
+                controller.ChangeWeapon = SnakesGame.Get.CurrentMode is DemoMode ? 1 : Math.Sign(SnakesGame.Random.randomHalfFloat() + 0.2f);
             }
             if (Opponent != null)
             {

@@ -21,7 +21,7 @@ namespace Snakes
         public Blood()
         {
             bloodParticle = new Particle();
-            bloodParticle.Size = 0.2f * ((Extensions.randomFloat(SnakesGame.Random) / 2f) + 0.5f);
+            bloodParticle.Size = 0.2f * ((SnakesGame.Random.randomFloat() / 2f) + 0.5f);
         }
 
         private Vector2 movementVectorBeforeCollision;
@@ -39,7 +39,7 @@ namespace Snakes
             UseMovingPointCollision = true;
             bloodParticle.construct();
             bloodParticle.Position = Position.toVector3();
-            bloodParticle.Size = 0.2f * ((Extensions.randomFloat(SnakesGame.Random) / 2f) + 0.5f);
+            bloodParticle.Size = 0.2f * ((SnakesGame.Random.randomFloat() / 2f) + 0.5f);
             CollisionEnabled = false;
         }
 
@@ -106,7 +106,7 @@ namespace Snakes
             // The mark is rotated to the collision direction and pushed slightly off the wall
             // along that direction.
             float rotation = CommonTools.angleFrom(directionVector);
-            Vector3 colPos = collisionPoint.toVector3() + new Vector3(0f, 0f, Extensions.randomHalfFloat(SnakesGame.Random) * 0.75f) + (directionVector * 0.01f).toVector3();
+            Vector3 colPos = collisionPoint.toVector3() + new Vector3(0f, 0f, SnakesGame.Random.randomHalfFloat() * 0.75f) + (directionVector * 0.01f).toVector3();
             SnakesGame.Get.Level.existingBloodMarks.addBloodMark(colPos, rotation, 2.5f * Size);
         }
 
@@ -140,7 +140,7 @@ namespace Snakes
             public void addBloodMark(Vector3 position, float rotation, float size)
             {
                 lifeTimes.Add(0f);
-                Matrix rotationMatrix = Matrix.CreateRotationY(-MathHelper.PiOver2) * Matrix.CreateRotationX(Extensions.randomFloat(SnakesGame.Random) * 2 * MathHelper.Pi) * Matrix.CreateRotationZ(rotation);
+                Matrix rotationMatrix = Matrix.CreateRotationY(-MathHelper.PiOver2) * Matrix.CreateRotationX(SnakesGame.Random.randomFloat() * 2 * MathHelper.Pi) * Matrix.CreateRotationZ(rotation);
 
                 // Picks one of eight 1/4-sized cells in the top half of the texture atlas.
                 Vector2 textureRectOrigin = new Vector2(SnakesGame.Random.Next(4) / 4.0f, SnakesGame.Random.Next(2) / 4.0f);

@@ -83,7 +83,7 @@ namespace Snakes
 
                     // Even spacing around the circle plus up to 0.1 rad of jitter; e.g. cluster 5
                     // of 20 starts at pi/2.
-                    float dir = ((float)clusterIndex / (float)numClusters) * (float)Math.PI * 2.0F + Extensions.randomFloat(SnakesGame.Random) * 0.1f;
+                    float dir = ((float)clusterIndex / (float)numClusters) * (float)Math.PI * 2.0F + SnakesGame.Random.randomFloat() * 0.1f;
                     cluster.MovementVector = new Vector2((float)Math.Cos(dir), (float)Math.Sin(dir)) * 70;
 
                     cluster.Position = Position;

@@ -43,7 +43,7 @@ namespace Snakes
             particleColor.A = (byte)(255 * (ParticleColor.A / 255f * ParticleColor.A / 255f * ParticleColor.A / 255f));
             
             // Size goes from 3x BaseSize at birth to 6x at lifeTime equal to blendZeroTime.
-            Size = (3 + (lifeTime) / blendZeroTime * 3) * BaseSize;
+            Size = (3 + lifeTime / blendZeroTime * 3) * BaseSize;
         }
     }
 }

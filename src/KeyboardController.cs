@@ -110,8 +110,8 @@ namespace Snakes
 
                 // A fresh Left press takes precedence over a fresh Right press in the same frame,
                 // and Down takes precedence over Up.
-                StepX = isKeyThrust(keyboardState, previousKeyboardState, Keys.Left) ? (-1) : (isKeyThrust(keyboardState, previousKeyboardState, Keys.Right) ? 1 : 0);
-                StepY = isKeyThrust(keyboardState, previousKeyboardState, Keys.Down) ? (-1) : (isKeyThrust(keyboardState, previousKeyboardState, Keys.Up) ? (1) : 0);
+                StepX = isKeyThrust(keyboardState, previousKeyboardState, Keys.Left) ? -1 : (isKeyThrust(keyboardState, previousKeyboardState, Keys.Right) ? 1 : 0);
+                StepY = isKeyThrust(keyboardState, previousKeyboardState, Keys.Down) ? -1 : (isKeyThrust(keyboardState, previousKeyboardState, Keys.Up) ? 1 : 0);
 
                 Accept = isKeyThrust(keyboardState, previousKeyboardState, Keys.RightControl);
                 Back = isKeyThrust(keyboardState, previousKeyboardState, Keys.RightShift);
@@ -165,8 +165,8 @@ namespace Snakes
                 launchRope = isKeyThrust(keyboardState, previousKeyboardState, Keys.E);
                 shoot = keyboardState.IsKeyDown(Keys.Tab);
 
-                StepX = isKeyThrust(keyboardState, previousKeyboardState, Keys.A) ? (-1) : (isKeyThrust(keyboardState, previousKeyboardState, Keys.D) ? 1 : 0);
-                StepY = isKeyThrust(keyboardState, previousKeyboardState, Keys.S) ? (-1) : (isKeyThrust(keyboardState, previousKeyboardState, Keys.W) ? (1) : 0);
+                StepX = isKeyThrust(keyboardState, previousKeyboardState, Keys.A) ? -1 : (isKeyThrust(keyboardState, previousKeyboardState, Keys.D) ? 1 : 0);
+                StepY = isKeyThrust(keyboardState, previousKeyboardState, Keys.S) ? -1 : (isKeyThrust(keyboardState, previousKeyboardState, Keys.W) ? 1 : 0);
 
                 Accept = isKeyThrust(keyboardState, previousKeyboardState, Keys.Tab);
                 Back = isKeyThrust(keyboardState, previousKeyboardState, Keys.Q);

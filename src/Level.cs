@@ -241,7 +241,7 @@ namespace Snakes
             {
                 for (int i = 0; i < numNodes; i++ )
                 {
-                    Vector2 find = Extensions.randomVector2(SnakesGame.Random) * Size;
+                    Vector2 find = SnakesGame.Random.randomVector2() * Size;
                     Vector2 closestNode = AiLevelMap.findClosestNavNode(find).position;
 
                     Color color = new Color(

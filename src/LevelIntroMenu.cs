@@ -163,7 +163,7 @@ namespace Snakes
             RenderTools.drawTexture2D(spriteBatch, Menu.introBackground, Vector2.Zero, RenderTools.CurrentViewportSize, Color.White);
             // The text starts at the bottom edge and rises by offset, centred horizontally and
             // shifted 90 units left.
-            RenderTools.drawTextLines(spriteBatch, new Vector2((RenderTools.CurrentViewportSize.X) / 2 - width / 2 - 90, RenderTools.CurrentViewportSize.Y - offset), new Vector2(width, 10000), false, introTexts[0], Color.White, 1.2f);
+            RenderTools.drawTextLines(spriteBatch, new Vector2(RenderTools.CurrentViewportSize.X / 2 - width / 2 - 90, RenderTools.CurrentViewportSize.Y - offset), new Vector2(width, 10000), false, introTexts[0], Color.White, 1.2f);
 
             RenderTools.drawTexture2D(spriteBatch, Menu.aButton, RenderTools.CurrentViewportSize * new Vector2(0.69f, 0.85f), new Vector2(40, 40), Color.White);
             RenderTools.drawText(spriteBatch, "Continue", RenderTools.CurrentViewportSize * new Vector2(0.69f, 0.85f) + new Vector2(40, 7), 1.2f, Color.White);

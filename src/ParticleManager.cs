@@ -142,8 +142,7 @@ namespace Snakes
                 {
                     if (!particleInstance.MarkedForRemove)
                     {
-                        vertices[validParticles].position = new Vector3(particleInstance.Position.X,
-                            particleInstance.Position.Y, particleInstance.Position.Z);
+                        vertices[validParticles].position = particleInstance.Position;
                         // Particle size is turned into pixels by a fixed factor of 500;
                         // PointSizeMax below caps the result.
                         vertices[validParticles].size = 500f * particleInstance.Size;

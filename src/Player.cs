@@ -291,7 +291,7 @@ namespace Snakes
 
             DoRespawn = false;
 
-            float hue = Extensions.randomFloat(SnakesGame.Random);
+            float hue = SnakesGame.Random.randomFloat();
             setColor(hue);
 
             hasViewport = true;
@@ -565,7 +565,7 @@ namespace Snakes
         /// </summary>
         public Vector2 getShootDirection(bool affectedByAccuracy)
         {
-            float angle = weaponAngle + (Extensions.randomFloat(SnakesGame.Random) - 0.5f) * (affectedByAccuracy ? getCurrentWeaponAccuracy() : 0);
+            float angle = weaponAngle + (SnakesGame.Random.randomFloat() - 0.5f) * (affectedByAccuracy ? getCurrentWeaponAccuracy() : 0);
             return new Vector2(
                 (moveDirection == MoveDirection.Left ? -1 : 1) * (float)Math.Cos(angle),
                 (float)Math.Sin(angle));
@@ -645,7 +645,7 @@ namespace Snakes
                 Blood blood = new Blood();
                 blood.Position = Position;
                 blood.Size = 0.08f;
-                blood.MovementVector = Extensions.randomHalfVector2(SnakesGame.Random) * 52;
+                blood.MovementVector = SnakesGame.Random.randomHalfVector2() * 52;
             }
         }
 
@@ -795,7 +795,7 @@ namespace Snakes
             // A bounce sound plays when speed drops below 40 percent of the previous frame's
             // speed, or when the direction turns more than 0.6 radians while speed drops below 90
             // percent. playBounceSound limits it to once per 0.2 seconds.
-            if (movementVector.Length() > 0.2f && !(oldVelocity.Length() == 0) && movementVector.Length() / oldVelocity.Length() < 0.4f)
+            if (movementVector.Length() > 0.2f && oldVelocity.Length() != 0 && movementVector.Length() / oldVelocity.Length() < 0.4f)
                 playBounceSound();
             if (movementVector.Length() > 0.5f && !(movementVector == Vector2.Zero || oldVelocity == Vector2.Zero) && CommonTools.angleDistance(CommonTools.angleFrom(movementVector), CommonTools.angleFrom(oldVelocity)) > 0.6f && movementVector.Length() / oldVelocity.Length() < 0.9f)
                 playBounceSound();
@@ -951,14 +951,14 @@ namespace Snakes
                 Blood blood = createBlood();
                 blood.Position = hitPosition;
                 if (Position == hitPosition)
-                    blood.Position += Extensions.randomVector2(SnakesGame.Random) * 0.2f;
+                    blood.Position += SnakesGame.Random.randomVector2() * 0.2f;
                 blood.Size = 0.12f;
                 Vector2 shift = hitDirection * 2;
                 Vector2 shift2 = Vector2.Zero;
                 if (hitDirection != Vector2.Zero)
-                    shift2 = Extensions.normalizedCopy(hitDirection) * 5;
+                    shift2 = hitDirection.normalizedCopy() * 5;
 
-                blood.MovementVector = Extensions.randomHalfVector2(SnakesGame.Random) * 2 + (shift.LengthSquared() > shift2.LengthSquared() ? shift : shift2) * new Vector2((float)SnakesGame.Random.NextDouble() * 0.8f + 0.6f, (float)SnakesGame.Random.NextDouble() * 0.8f + 0.6f);
+                blood.MovementVector = SnakesGame.Random.randomHalfVector2() * 2 + (shift.LengthSquared() > shift2.LengthSquared() ? shift : shift2) * new Vector2((float)SnakesGame.Random.NextDouble() * 0.8f + 0.6f, (float)SnakesGame.Random.NextDouble() * 0.8f + 0.6f);
             }
 
             Profiler.end();
@@ -1077,9 +1077,9 @@ namespace Snakes
             for (int i = 0; i < 30; ++i)
             {
                 Blood blood = createBlood();
-                blood.Position = Position + Extensions.randomVector2(SnakesGame.Random) * 0.3f;
+                blood.Position = Position + SnakesGame.Random.randomVector2() * 0.3f;
                 blood.Size = 0.08f;
-                blood.MovementVector = MovementVector * 0.2f + 3f * (Extensions.randomVector2(SnakesGame.Random) - new Vector2(0.5f, 0));
+                blood.MovementVector = MovementVector * 0.2f + 3f * (SnakesGame.Random.randomVector2() - new Vector2(0.5f, 0));
             }
         }
 

@@ -347,7 +347,7 @@ namespace Snakes
 
 		public void draw (SpriteBatch spriteBatch)
 		{
-            spriteBatch.Begin(SpriteBlendMode.AlphaBlend); ;
+            spriteBatch.Begin(SpriteBlendMode.AlphaBlend);
 
             float fontSize = 1f;
 

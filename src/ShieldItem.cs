@@ -30,7 +30,7 @@ namespace Snakes
             doLevelCollision(time);
         }
 
-        public override void onLevelCollision(System.Collections.Generic.List<Microsoft.Xna.Framework.Vector2> collisionResults)
+        public override void onLevelCollision(List<Microsoft.Xna.Framework.Vector2> collisionResults)
         {
             base.onLevelCollision(collisionResults);
         }

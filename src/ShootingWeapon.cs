@@ -63,7 +63,7 @@ namespace Snakes
             smokeOnShootSize = 1f;
         }
 
-        public override void setModel(Microsoft.Xna.Framework.Graphics.Model model)
+        public override void setModel(Model model)
         {
             base.setModel(model);
 
@@ -245,7 +245,7 @@ namespace Snakes
             smoke.BlendOneTime = 0;
             // The smoke moves along the shoot direction plus random spread with a slight upward
             // drift. The speed factor is 4 × (0.07 to 0.11).
-            smoke.MovementVector = 4 * (new Vector2(0f, 0.05f) + (Owner.getShootDirection(false) + Extensions.randomHalfVector2(SnakesGame.Random)) * (0.07f + Extensions.randomFloat(SnakesGame.Random) * 0.04f)).toVector3();
+            smoke.MovementVector = 4 * (new Vector2(0f, 0.05f) + (Owner.getShootDirection(false) + SnakesGame.Random.randomHalfVector2()) * (0.07f + SnakesGame.Random.randomFloat() * 0.04f)).toVector3();
         }
 
         /// <summary>
@@ -255,7 +255,7 @@ namespace Snakes
         {
             smallCollider.Position = getOutPosition() + Owner.Position;
             List<Vector2> mtd = SnakesGame.Get.Level.collideWithLevelBody(smallCollider.Colliders);
-            return !(mtd.Count == 0);
+            return mtd.Count != 0;
         }
 
         public override void update(float time)
@@ -309,11 +309,11 @@ namespace Snakes
 
             //horni roh sachovnice
             VertexPositionColorTexture vert = quad[1];
-            vert.Position += (Extensions.randomHalfVector2(SnakesGame.Random) * deviation).toVector3();
+            vert.Position += (SnakesGame.Random.randomHalfVector2() * deviation).toVector3();
             quad[1] = vert;
 
             // Vertices 2 and 5 share one offset so the tip of the two triangles stays joined.
-            Vector3 rndPos = (Extensions.randomHalfVector2(SnakesGame.Random) * deviation).toVector3();
+            Vector3 rndPos = (SnakesGame.Random.randomHalfVector2() * deviation).toVector3();
             //vrchol
             vert = quad[2];
             vert.Position += rndPos;
@@ -325,7 +325,7 @@ namespace Snakes
             quad[5] = vert;
 
 
-            drawParameters.cullMode = Microsoft.Xna.Framework.Graphics.CullMode.None;
+            drawParameters.cullMode = CullMode.None;
             drawParameters.transparencyMode = DrawParameters.TransparencyMode.Additive;
 
             // quadArray holds 8 vertices. The quad from createQuad must not be longer, or CopyTo
@@ -339,7 +339,7 @@ namespace Snakes
             pointLight.position = quad[2].Position;
             pointLight.color = new Vector3(1, 1, 1);
 
-            pointLight.range = 2 * Extensions.randomFloat(SnakesGame.Random) + 2;
+            pointLight.range = 2 * SnakesGame.Random.randomFloat() + 2;
             pointLight.duration = 0.02f;
 
             pointLight.isOneFrame = true;
@@ -666,7 +666,7 @@ namespace Snakes
 
                     Level.Get.addLight(pointLight);
 
-                    ParticleAction.createExplosion(Position, range / 1);
+                    ParticleAction.createExplosion(Position, range);
 
                     exploded = true;
                 }

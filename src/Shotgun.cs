@@ -86,7 +86,7 @@ namespace Snakes
                     bullet.Position = getOutPosition() + Owner.Position;                    
                     bullet.shoot(Owner);
                     //reduce speed
-                    bullet.MovementVector *= Extensions.randomFloat(SnakesGame.Random) * 0.3f + 0.7f;
+                    bullet.MovementVector *= SnakesGame.Random.randomFloat() * 0.3f + 0.7f;
                 }
 
                 didShoot = true;

@@ -40,7 +40,7 @@ namespace Snakes
             particleColor.A = (byte)(255 * (ParticleColor.A / 255f * ParticleColor.A / 255f * ParticleColor.A / 255f));
             // Grows linearly with lifeTime, e.g. with BaseSize 3 at the end of blendZeroTime it is
             // 0.6 + 1.8 = 2.4; the 0.6 offset is not scaled by BaseSize.
-            Size = 0.6f + (lifeTime) / blendZeroTime * 0.6f * BaseSize;
+            Size = 0.6f + lifeTime / blendZeroTime * 0.6f * BaseSize;
 
             // sideways drift of the smoke gradually slows down
             MovementVector -= new Vector3(0.65f * time * Math.Sign(MovementVector.X), 0f, 0f);

@@ -143,7 +143,7 @@ namespace Snakes
         /// Starts at ten seconds so the save-recent check in Draw is false until a save resets it
         /// to zero.
         /// </summary>
-        private float lastSaveTime = 1.0f * 10;
+        private float lastSaveTime = 10.0f;
 
         /// <summary>
         /// Overwritten to 15 by the loading thread and to 0 once a mode finishes starting, which
@@ -223,7 +223,7 @@ namespace Snakes
             // keeps running without it, but Guide calls later still depend on it.
             try
             {
-                Components.Add(new Microsoft.Xna.Framework.GamerServices.GamerServicesComponent(this));
+                Components.Add(new GamerServicesComponent(this));
             }
             catch (Exception e)
             {
@@ -524,7 +524,6 @@ namespace Snakes
             loadingProgress = 15;
 
             lastGarbageCollection = 0;
-            lastGarbageCollection += lastGarbageCollection;
             LoadedContent();
             // Keeps the thread alive until UnloadContent sets finished, polling every 100 ms.
             while (!finished)
@@ -991,7 +990,7 @@ namespace Snakes
                     {
                         spriteBatch.Draw(RenderTools.WhiteSquare,
                             new Rectangle(0, 0, viewport.Width, viewport.Height),
-                            new Color(Microsoft.Xna.Framework.Graphics.Color.Black, 1 - p.ScreenVisibility));
+                            new Color(Color.Black, 1 - p.ScreenVisibility));
                     }
 
                     spriteBatch.End();

@@ -97,7 +97,7 @@ namespace Snakes
                                 && CommonTools.angleDistance(Owner.getShootAngle(), CommonTools.angleFrom(player.Position - (Owner.Position + getOutPosition()))) < (float)Math.PI / 4)
                             {
                                 rayEnd = player.Position;
-                                player.getHit(Owner.DamageAmplification * 0.0095f, Vector2.Zero, rayEnd + (Extensions.randomVector2(SnakesGame.Random) - new Vector2(0.5f, 0.5f)) * 0.3f);
+                                player.getHit(Owner.DamageAmplification * 0.0095f, Vector2.Zero, rayEnd + (SnakesGame.Random.randomVector2() - new Vector2(0.5f, 0.5f)) * 0.3f);
                             }
                         }
 
@@ -115,7 +115,7 @@ namespace Snakes
                     // Points are evenly spaced from muzzle to end, each jittered by up to half a
                     // metre on both axes; the last point is jittered too.
                     rayPoints[i] = (rayEnd - rayPoints[0]) * i / (numRayPoints - 1) + rayPoints[0]
-                        + Extensions.randomVector2(SnakesGame.Random) - new Vector2(0.5f, 0.5f);
+                        + SnakesGame.Random.randomVector2() - new Vector2(0.5f, 0.5f);
                 }
 
                 // With 5 points this adds two lights, at points 2 and 4.
@@ -124,7 +124,7 @@ namespace Snakes
                     PointLight pointLight = new PointLight();
                     pointLight.position = rayPoints[2 * (i + 1)].toVector3();
                     pointLight.color = new Vector3(1f, 1f, 1f);
-                    pointLight.range = 2 * Extensions.randomFloat(SnakesGame.Random) + 2f;
+                    pointLight.range = 2 * SnakesGame.Random.randomFloat() + 2f;
                     pointLight.duration = 0.02f;
                     pointLight.isOneFrame = true;
                     pointLight.oneFrameValue = 0.35f;
@@ -140,7 +140,7 @@ namespace Snakes
 
             // Keeps the ray start on the muzzle even if the owner moved since shoot.
             rayPoints[0] = Owner.Position + getOutPosition();
-            float extraLength = Extensions.randomFloat(SnakesGame.Random) * 0.75f + 0.25f;
+            float extraLength = SnakesGame.Random.randomFloat() * 0.75f + 0.25f;
 
             if (enabled)
             {

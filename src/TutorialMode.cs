@@ -385,7 +385,7 @@ namespace Snakes
                 // shown after about 60 frames.
                 if (tutorialInfoAlpha < 1f)
                 {
-                    tutorialInfoAlpha += 1f * time;
+                    tutorialInfoAlpha += time;
                 }
             }
             tutorialInfoAlpha = MathHelper.Clamp(tutorialInfoAlpha, 0, 1);
