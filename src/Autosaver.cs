@@ -18,8 +18,8 @@ namespace Snakes
         const string savegameName   = ".duelsavegame.sav";
         static StorageDevice storageDevice = null;
         /// <summary>
-        /// This is cleared at the start of saveGame before any IO, so a save that fails still
-        /// leaves it false.
+        /// This is cleared only once saveGame has written the file, so a save that fails is
+        /// tried again.
         /// </summary>
         static bool saveNeeded = false;
 

@@ -48,8 +48,7 @@ namespace Snakes
 
         public override void draw(DrawParameters drawParameters)
         {
-            // Forces blended transparency on the shared parameters, so this changes them for
-            // whatever uses them afterwards.
+            // Forces blended transparency on this item's copy of the parameters.
             drawParameters.transparencyMode = DrawParameters.TransparencyMode.Blend;
             base.draw(drawParameters);
         }
