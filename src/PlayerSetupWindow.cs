@@ -204,32 +204,35 @@ namespace Snakes
 
 				ActiveController.update (time);
 
-                if (isStoryMode && !IsReady) {
-                    // Story mode cycles through rows 1-6 only; for example, stepping up from row 1
-                    // gives positiveMod(-1, 6) + 1 = 6, the melee row.
-                    activeItem = CommonTools.positiveMod(activeItem - 1 - ActiveController.StepY, 6) + 1;
-                } else if (!IsReady) {
-                    activeItem = CommonTools.positiveMod(activeItem - ActiveController.StepY, arrowPositions.Count);
-                }
+				// A ready window keeps its cursor and loadout until Back cancels ready.
+				if (!IsReady) {
+	                if (isStoryMode) {
+	                    // Story mode cycles through rows 1-6 only; for example, stepping up from row 1
+	                    // gives positiveMod(-1, 6) + 1 = 6, the melee row.
+	                    activeItem = CommonTools.positiveMod(activeItem - 1 - ActiveController.StepY, 6) + 1;
+	                } else {
+	                    activeItem = CommonTools.positiveMod(activeItem - ActiveController.StepY, arrowPositions.Count);
+	                }
 
-				if (activeItem == 0 && !IsReady) {
-					currentHue = MathHelper.Clamp (currentHue + ActiveController.Move * time, 0f, 1f);
-				}
+					if (activeItem == 0) {
+						currentHue = MathHelper.Clamp (currentHue + ActiveController.Move * time, 0f, 1f);
+					}
 
-				if (activeItem >= 1 && activeItem <= 6 && !IsReady) {
-					// Rows 1-3 give Primary, 4-5 Secondary and 6 Melee.
-					Weapon.Type type = activeItem < 4 ? Weapon.Type.Primary : activeItem < 6 ? Weapon.Type.Secondary : Weapon.Type.Melee;
-					int[] weapons = type == Weapon.Type.Primary ? primaryWeapons :
-						type == Weapon.Type.Secondary ? secondaryWeapons : meleeWeapons;
-					int pos = type == Weapon.Type.Primary ? activeItem - 1 :
-						type == Weapon.Type.Secondary ? activeItem - 4 : activeItem - 6;
-					weapons [pos] = Weapon.nextWeapon (weapons [pos], ActiveController.StepX, isStoryMode);
-				}
+					if (activeItem >= 1 && activeItem <= 6) {
+						// Rows 1-3 give Primary, 4-5 Secondary and 6 Melee.
+						Weapon.Type type = activeItem < 4 ? Weapon.Type.Primary : activeItem < 6 ? Weapon.Type.Secondary : Weapon.Type.Melee;
+						int[] weapons = type == Weapon.Type.Primary ? primaryWeapons :
+							type == Weapon.Type.Secondary ? secondaryWeapons : meleeWeapons;
+						int pos = type == Weapon.Type.Primary ? activeItem - 1 :
+							type == Weapon.Type.Secondary ? activeItem - 4 : activeItem - 6;
+						weapons [pos] = Weapon.nextWeapon (weapons [pos], ActiveController.StepX, isStoryMode);
+					}
 
-				if (activeItem >= 7 && activeItem <= 8 && !IsReady) {
-					// Perks wrap through the seven values, so stepping right from 6 goes back to
-					// 0.
-					perks [activeItem - 7] = (Player.Perk)CommonTools.positiveMod ((int)perks [activeItem - 7] + ActiveController.StepX, (int)Player.Perk.NumEnabledPerks);
+					if (activeItem >= 7 && activeItem <= 8) {
+						// Perks wrap through the seven values, so stepping right from 6 goes back to
+						// 0.
+						perks [activeItem - 7] = (Player.Perk)CommonTools.positiveMod ((int)perks [activeItem - 7] + ActiveController.StepX, (int)Player.Perk.NumEnabledPerks);
+					}
 				}
 
 				// Overwritten below; until then it only holds a placeholder value.
